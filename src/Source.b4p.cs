@@ -1,0 +1,901 @@
+using System;
+using System.IO;
+using System.Collections;
+using System.Threading;
+using System.Windows.Forms;
+using System.Reflection;
+using System.Drawing;
+using System.Data;
+using System.Text;
+using System.Globalization;
+using Dbasic;
+using Dbasic.EnhancedControls;
+namespace Dbasic {
+public class b4p {
+	public delegate string del0();
+	public delegate string del1(string a);
+	public delegate string del2(string a, string b);
+	public delegate string del3(string a, string b, string c);
+	public  const  double fixX = 1;
+	public  const  double fixY = 1;
+	public Dbasic.EnhancedControls.CEnhancedForm mainForm;
+	public Dbasic.EnhancedControls.CEnhancedForm shownForm;
+	public Dbasic.EnhancedControls.CEnhancedObject CEnhancedObject;
+	public  System.Collections.CaseInsensitiveComparer caseNotCompare;
+	public  System.Collections.Comparer caseCompare;
+	public  CCompareNumbers numbersCompare;
+	public  bool quitFlag;
+	Other Other;
+	public Hashtable htSubs = new Hashtable();
+	public CHtControls htControls = new CHtControls();
+	public ASCIIEncoding ae = new ASCIIEncoding();
+	public string sender = "";
+	public Hashtable htStreams = new Hashtable();
+	private string[] localVars;
+	public Color transColor = Color.Violet;
+	public SolidBrush foreBrush = new SolidBrush(Color.Violet);
+	public static CultureInfo cul = new CultureInfo("en-US", false);
+	public static double scaleX = 1;
+	public static double scaleY = 1;
+	public static bool autoScale = false;
+	public string dateFormat;
+	public string timeFormat;
+	public string b4pdir;
+	public static string cPPC;
+public Thread tdRunning;
+	public Exception lastError;
+	private string[] var__main_args;
+	private static void Main(string[] args) {
+		new b4p(args);
+	}
+	private Random rnd = new Random();
+	private void AddRuntimeEvent(string name, string eventName, string subName) {
+		if (htControls[name] is IEnhancedControl) {
+			((IEnhancedControl)htControls[name]).AddRunTimeEvent(eventName, subName);
+		}
+		else {
+			CEnhancedObject.AddRunTimeEvent(htControls[name], name, eventName, subName); 
+
+		}
+	}
+	/// <summary>
+	/// An empty string and "0" count as equal in either order, matching the Basic4ppc rule that an
+	/// empty value is zero.
+	/// </summary>
+	public  bool CompareEqual(string lSide, string rSide) {
+		if (((lSide == "" && rSide == "0") || (lSide == "0" && rSide == ""))) return true;
+		return lSide == rSide;
+		
+	}
+	/// <summary>
+	/// Only an empty left side matches "0".
+	/// </summary>
+	public  bool LCompareEqual(string lSide, string rSide) {
+		if (((lSide == "" && rSide == "0"))) return true;
+		return lSide == rSide;
+		
+	}
+	/// <summary>
+	/// Only an empty right side matches a "0" on the left.
+	/// </summary>
+	public  bool RCompareEqual(string lSide, string rSide) {
+		if (((lSide == "0" && rSide == ""))) return true;
+		return lSide == rSide;
+		
+	}
+	/// <summary>
+	/// Returns true when the user chose to stop and false when the user chose to continue. Enabled
+	/// timers are paused while the dialog is open so they do not fire into the failing state. They
+	/// are restarted only when the user chooses to continue.
+	/// </summary>
+	public  bool ShowError(Exception ex, string subName) {
+		Cursor.Current = Cursors.Default;
+		if (quitFlag) return true;
+		ArrayList sTimers = new ArrayList();
+		foreach (DictionaryEntry de in htControls) {
+			Object o = de.Value;
+			if (o is System.Windows.Forms.Timer && ((System.Windows.Forms.Timer)o).Enabled) {
+				((System.Windows.Forms.Timer)o).Enabled = false;
+				sTimers.Add(o);
+			}
+		}
+		if (MessageBox.Show("An error occurred on sub "+subName+".\r\n\r\n"+ex.Message+"\r\nContinue?", "Basic4ppc", MessageBoxButtons.YesNo, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1) == DialogResult.No) {
+			quitFlag = true;
+			if (mainForm != null) {
+				mainForm.Close();
+			}
+			return true;
+		}
+		foreach (System.Windows.Forms.Timer t in sTimers) {
+			t.Enabled = true;
+		}
+		return false;
+	}
+	/// <summary>
+	/// Streams are closed before the controls are disposed. The main form is not closed here, and
+	/// dispose errors are ignored so one bad object does not stop the cleanup.
+	/// </summary>
+	public void CloseProgram() {
+		quitFlag = true;
+		shownForm = null;
+		if (CEnhancedObject.htShemotAzamim != null) CEnhancedObject.htShemotAzamim.Clear();
+		foreach (DictionaryEntry de in htStreams) {
+			((IStream)de.Value).Close();
+		}
+		htStreams.Clear();
+		foreach (DictionaryEntry de in htControls) {
+			Object o = de.Value;
+			if (o is CEnhancedForm && o != mainForm) ((CEnhancedForm)o).Close();
+			else if (o is System.Windows.Forms.Timer) ((System.Windows.Forms.Timer)o).Enabled = false;
+			try {
+				if (o != null && o is IDisposable) ((IDisposable)o).Dispose();
+			} catch {}
+		}
+		htControls.Clear();
+		GC.Collect();
+		Cursor.Current = Cursors.Default;
+	}
+public b4p(string[] args) {
+try {
+	CEnhancedObject = new CEnhancedObject(this);
+	this.Other = new Other(this);
+dateFormat = "MM/dd/yyyy";
+timeFormat = "HH:mm";
+tdRunning = System.Threading.Thread.CurrentThread;
+b4pdir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+cPPC = "true";
+// CodeBase is a "file:\" URI path, and the 6-character prefix is removed. Off the device the same
+// prefix is present, which is what sets cPPC to false.
+if (b4pdir.StartsWith(@"file:\")) {
+	b4pdir = b4pdir.Remove(0,6);
+	if (Environment.OSVersion.Platform != PlatformID.WinCE) cPPC = "false";
+}
+
+var__main_args = args;
+
+// Order matters: the sub table and globals must exist before app_start uses them.
+initialize();
+_globals();
+__main_app_start();
+
+// The message loop runs only if a form was shown. This program closes itself inside __main_update,
+// so normally none is shown.
+if (shownForm!=null) 
+	Application.Run(shownForm);
+}
+catch (Exception ex) { 
+	MessageBox.Show("Error loading program.\n"+ex.Message, "Basic4ppc", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+}
+}
+private object var__main_weather;
+private object var__main_mounth;
+private string _globals() {
+// 4 forecast rows by 13 columns. The column meanings are listed on __main_parse.
+var__main_weather = new string[4,13];
+var__main_mounth = new string[12];
+// Month names in the genitive with a leading space, in month order from January. Index = month -
+// 1.
+var__main_mounth = new String[] {" января", " февраля", " марта", " апреля", " мая", " июня", " июля", " августа", " сентября", " октября", " ноября", " декабря"};
+return "";
+}
+private int err__main_parse;
+/// <summary>
+/// Parses the downloaded forecast by plain substring search, not by an XML parser, and fills
+/// var__main_weather. Row 0 alone also gets column 0 (point name) and column 1 (point date/time).
+/// Each row gets columns 2 to 12: datetime, HHii, cloud_cover, precipitation, pressure,
+/// temperature, humidity, wind_direction, wind_velocity, falls, drops.
+/// </summary>
+private string __main_parse(string var__main_temp) {
+string var__main_a = "";
+string var__main_b = "";
+string var__main_c = "";
+string var__main_d = "";
+string var__main_e = "";
+int  loopindex_main_b_751 = 0;
+try {
+// Re-entry after a caught exception. The catch block stores err__main_parse = 1 and the locals,
+// then calls this method again. That call restores them and returns at once, so the first failure
+// after setup ends parsing quietly and keeps whatever rows were already filled.
+if (err__main_parse > 0) 
+    { 
+var__main_e = localVars[4];
+var__main_d = localVars[3];
+var__main_c = localVars[2];
+var__main_b = localVars[1];
+var__main_a = localVars[0];
+if (err__main_parse == 1)  { 
+err__main_parse = 0;
+return "";}
+}
+// From here on an exception takes the quiet re-entry path instead of ShowError.
+loopindex_main_b_751 = 1;
+
+// Index positions are kept as invariant-culture strings and parsed back where used. The ==""
+// guards treat an empty position as 0.
+var__main_b = var__main_temp.IndexOf("<point_name_trim>", 0).ToString(cul);
+
+
+// The closing tag is searched from the opening tag's position, so a matching closing tag earlier
+// in the text is skipped.
+var__main_d = var__main_temp.IndexOf("</point_name_trim>", (int)(var__main_b==""? 0 : double.Parse(var__main_b, cul))).ToString(cul);
+
+((string[,])var__main_weather)[0, 0] = Other.SubString(var__main_temp, (int)((var__main_b==""? 0 : double.Parse(var__main_b, cul)) + 17), (int)((var__main_d==""? 0 : double.Parse(var__main_d, cul)) - (var__main_b==""? 0 : double.Parse(var__main_b, cul)) - 17));
+
+var__main_e = var__main_temp.IndexOf("<point_date_time>", (int)(var__main_d==""? 0 : double.Parse(var__main_d, cul))).ToString(cul);
+
+
+var__main_c = var__main_temp.IndexOf("</point_date_time>", (int)(var__main_e==""? 0 : double.Parse(var__main_e, cul))).ToString(cul);
+
+((string[,])var__main_weather)[0, 1] = Other.SubString(var__main_temp, (int)((var__main_e==""? 0 : double.Parse(var__main_e, cul)) + 17), (int)((var__main_c==""? 0 : double.Parse(var__main_c, cul)) - (var__main_e==""? 0 : double.Parse(var__main_e, cul)) - 17));
+
+// Drops everything before the first "<time_step>". The per-step searches below start at 0 and must
+// not match tags in the header.
+var__main_temp = Other.SubString(var__main_temp, var__main_temp.IndexOf("<time_step>", 0), (var__main_temp.Length - var__main_temp.IndexOf("<time_step>", 0) + 1));
+
+// var__main_a is the row index as a string and moves with i. The loop always runs four times, for
+// rows 0 to 3.
+var__main_a = "0";
+
+for (double i = double.Parse(var__main_a, cul); i <= 3; i ++) { 
+var__main_b = var__main_temp.IndexOf("<datetime>", 0).ToString(cul);
+
+
+var__main_d = var__main_temp.IndexOf("</datetime>", (int)(var__main_b==""? 0 : double.Parse(var__main_b, cul))).ToString(cul);
+
+((string[,])var__main_weather)[(int)(var__main_a==""? 0 : int.Parse(var__main_a, cul)), 2] = Other.SubString(var__main_temp, (int)((var__main_b==""? 0 : double.Parse(var__main_b, cul)) + 10), (int)((var__main_d==""? 0 : double.Parse(var__main_d, cul)) - (var__main_b==""? 0 : double.Parse(var__main_b, cul)) - 10));
+
+var__main_b = var__main_temp.IndexOf("<HHii>", 0).ToString(cul);
+
+
+var__main_d = var__main_temp.IndexOf("</HHii>", (int)(var__main_b==""? 0 : double.Parse(var__main_b, cul))).ToString(cul);
+
+((string[,])var__main_weather)[(int)(var__main_a==""? 0 : int.Parse(var__main_a, cul)), 3] = Other.SubString(var__main_temp, (int)((var__main_b==""? 0 : double.Parse(var__main_b, cul)) + 6), (int)((var__main_d==""? 0 : double.Parse(var__main_d, cul)) - (var__main_b==""? 0 : double.Parse(var__main_b, cul)) - 6));
+
+var__main_b = var__main_temp.IndexOf("<cloud_cover>", 0).ToString(cul);
+
+
+var__main_d = var__main_temp.IndexOf("</cloud_cover>", (int)(var__main_b==""? 0 : double.Parse(var__main_b, cul))).ToString(cul);
+
+((string[,])var__main_weather)[(int)(var__main_a==""? 0 : int.Parse(var__main_a, cul)), 4] = Other.SubString(var__main_temp, (int)((var__main_b==""? 0 : double.Parse(var__main_b, cul)) + 13), (int)((var__main_d==""? 0 : double.Parse(var__main_d, cul)) - (var__main_b==""? 0 : double.Parse(var__main_b, cul)) - 13));
+
+var__main_b = var__main_temp.IndexOf("<precipitation>", 0).ToString(cul);
+
+
+var__main_d = var__main_temp.IndexOf("</precipitation>", (int)(var__main_b==""? 0 : double.Parse(var__main_b, cul))).ToString(cul);
+
+((string[,])var__main_weather)[(int)(var__main_a==""? 0 : int.Parse(var__main_a, cul)), 5] = Other.SubString(var__main_temp, (int)((var__main_b==""? 0 : double.Parse(var__main_b, cul)) + 15), (int)((var__main_d==""? 0 : double.Parse(var__main_d, cul)) - (var__main_b==""? 0 : double.Parse(var__main_b, cul)) - 15));
+
+var__main_b = var__main_temp.IndexOf("<pressure>", 0).ToString(cul);
+
+
+var__main_d = var__main_temp.IndexOf("</pressure>", (int)(var__main_b==""? 0 : double.Parse(var__main_b, cul))).ToString(cul);
+
+((string[,])var__main_weather)[(int)(var__main_a==""? 0 : int.Parse(var__main_a, cul)), 6] = Other.SubString(var__main_temp, (int)((var__main_b==""? 0 : double.Parse(var__main_b, cul)) + 10), (int)((var__main_d==""? 0 : double.Parse(var__main_d, cul)) - (var__main_b==""? 0 : double.Parse(var__main_b, cul)) - 10));
+
+var__main_b = var__main_temp.IndexOf("<temperature>", 0).ToString(cul);
+
+
+var__main_d = var__main_temp.IndexOf("</temperature>", (int)(var__main_b==""? 0 : double.Parse(var__main_b, cul))).ToString(cul);
+
+((string[,])var__main_weather)[(int)(var__main_a==""? 0 : int.Parse(var__main_a, cul)), 7] = Other.SubString(var__main_temp, (int)((var__main_b==""? 0 : double.Parse(var__main_b, cul)) + 13), (int)((var__main_d==""? 0 : double.Parse(var__main_d, cul)) - (var__main_b==""? 0 : double.Parse(var__main_b, cul)) - 13));
+
+var__main_b = var__main_temp.IndexOf("<humidity>", 0).ToString(cul);
+
+
+var__main_d = var__main_temp.IndexOf("</humidity>", (int)(var__main_b==""? 0 : double.Parse(var__main_b, cul))).ToString(cul);
+
+((string[,])var__main_weather)[(int)(var__main_a==""? 0 : int.Parse(var__main_a, cul)), 8] = Other.SubString(var__main_temp, (int)((var__main_b==""? 0 : double.Parse(var__main_b, cul)) + 10), (int)((var__main_d==""? 0 : double.Parse(var__main_d, cul)) - (var__main_b==""? 0 : double.Parse(var__main_b, cul)) - 10));
+
+var__main_b = var__main_temp.IndexOf("<wind_direction>", 0).ToString(cul);
+
+
+var__main_d = var__main_temp.IndexOf("</wind_direction>", (int)(var__main_b==""? 0 : double.Parse(var__main_b, cul))).ToString(cul);
+
+((string[,])var__main_weather)[(int)(var__main_a==""? 0 : int.Parse(var__main_a, cul)), 9] = Other.SubString(var__main_temp, (int)((var__main_b==""? 0 : double.Parse(var__main_b, cul)) + 16), (int)((var__main_d==""? 0 : double.Parse(var__main_d, cul)) - (var__main_b==""? 0 : double.Parse(var__main_b, cul)) - 16));
+
+var__main_b = var__main_temp.IndexOf("<wind_velocity>", 0).ToString(cul);
+
+
+var__main_d = var__main_temp.IndexOf("</wind_velocity>", (int)(var__main_b==""? 0 : double.Parse(var__main_b, cul))).ToString(cul);
+
+((string[,])var__main_weather)[(int)(var__main_a==""? 0 : int.Parse(var__main_a, cul)), 10] = Other.SubString(var__main_temp, (int)((var__main_b==""? 0 : double.Parse(var__main_b, cul)) + 15), (int)((var__main_d==""? 0 : double.Parse(var__main_d, cul)) - (var__main_b==""? 0 : double.Parse(var__main_b, cul)) - 15));
+
+var__main_b = var__main_temp.IndexOf("<falls>", 0).ToString(cul);
+
+
+var__main_d = var__main_temp.IndexOf("</falls>", (int)(var__main_b==""? 0 : double.Parse(var__main_b, cul))).ToString(cul);
+
+((string[,])var__main_weather)[(int)(var__main_a==""? 0 : int.Parse(var__main_a, cul)), 11] = Other.SubString(var__main_temp, (int)((var__main_b==""? 0 : double.Parse(var__main_b, cul)) + 7), (int)((var__main_d==""? 0 : double.Parse(var__main_d, cul)) - (var__main_b==""? 0 : double.Parse(var__main_b, cul)) - 7));
+
+var__main_b = var__main_temp.IndexOf("<drops>", 0).ToString(cul);
+
+
+var__main_d = var__main_temp.IndexOf("</drops>", (int)(var__main_b==""? 0 : double.Parse(var__main_b, cul))).ToString(cul);
+
+((string[,])var__main_weather)[(int)(var__main_a==""? 0 : int.Parse(var__main_a, cul)), 12] = Other.SubString(var__main_temp, (int)((var__main_b==""? 0 : double.Parse(var__main_b, cul)) + 7), (int)((var__main_d==""? 0 : double.Parse(var__main_d, cul)) - (var__main_b==""? 0 : double.Parse(var__main_b, cul)) - 7));
+
+// Cuts the text at the step's end marker, searched from offset 5. The next pass's searches from 0
+// then find the following step's tags, not this one's.
+var__main_temp = Other.SubString(var__main_temp, var__main_temp.IndexOf("</timestep>", 5), (var__main_temp.Length - var__main_temp.IndexOf("</timestep>", 5) + 1));
+var__main_a = (i + 1).ToString(cul);
+
+}
+
+return "";
+}
+catch (Exception var__main_err) {
+// Only failures after loopindex is set go to the silent re-entry. Earlier ones reach ShowError.
+if (loopindex_main_b_751 > 0) { 
+lastError = var__main_err;
+err__main_parse = loopindex_main_b_751;
+localVars = new string[]{var__main_a, var__main_b, var__main_c, var__main_d, var__main_e};
+return __main_parse(var__main_temp); }
+
+ShowError(var__main_err, "__main_parse");
+}
+return "";
+}
+private int err__main_app_start;
+/// <summary>
+/// Program flow: load settings, then download, parse, save and exit. __main_update always closes
+/// the program when it finishes.
+/// </summary>
+private string __main_app_start() {
+try {
+
+__main_load();
+
+__main_update();
+
+return "";
+}
+catch (Exception var__main_err) {
+ShowError(var__main_err, "__main_app_start");
+
+}
+return "";
+}
+private string var__main_url = "";
+private HTTP.WebRequest __main_request;
+private HTTP.WebResponse __main_response;
+private int err__main_update;
+/// <summary>
+/// Runs one download and parse pass, then closes the form or the program. Errors inside the request
+/// block are not shown. The catch sets err__main_update = 1 and re-enters, which skips the work and
+/// goes straight to closing.
+/// </summary>
+private string __main_update() {
+int  loopindex_main_request_621 = 0;
+try {
+// Set only by the catch block below, so that re-entry closes without trying the request again.
+if (err__main_update > 0 && err__main_update == 1) { 
+err__main_update = 0;
+}
+else {
+loopindex_main_request_621 = 1;
+// The literal comparison always picks the wait cursor. The matching call after the save always
+// picks the default cursor.
+System.Windows.Forms.Cursor.Current = ("true".ToLower(cul)=="true" ? System.Windows.Forms.Cursors.WaitCursor : System.Windows.Forms.Cursors.Default);
+
+// htShemotAzamim maps each object to its name. The old object's entry is removed before the name
+// is bound to a new one, so stale objects do not keep a name.
+if (htControls[  "__main_request" ] != null) 
+CEnhancedObject.htShemotAzamim.Remove(htControls[  "__main_request" ]);
+__main_request = new HTTP.WebRequest(((string)var__main_url));
+htControls[  "__main_request" ] = __main_request;
+CEnhancedObject.htShemotAzamim[  __main_request ] = "__main_request";
+
+__main_request.TimeOut = 30000;
+
+if (htControls[  "__main_response" ] != null) 
+CEnhancedObject.htShemotAzamim.Remove(htControls[  "__main_response" ]);
+__main_response = new HTTP.WebResponse();
+htControls[  "__main_response" ] = __main_response;
+CEnhancedObject.htShemotAzamim[  __main_response ] = "__main_response";
+
+// GetResponse blocks the UI thread until the server answers or the timeout set above runs out.
+__main_response.Value = __main_request.GetResponse();
+
+// Parse must finish before save, because save reads var__main_weather and the parse leaves rows it
+// could not fill as null.
+__main_parse(__main_response.GetString());
+
+__main_save();
+
+// Reached only when parse and save return normally.
+__main_response.Close();
+System.Windows.Forms.Cursor.Current = ("false".ToLower(cul)=="true" ? System.Windows.Forms.Cursors.WaitCursor : System.Windows.Forms.Cursors.Default);
+}
+
+if (mainForm != null) 
+mainForm.Close();
+else 
+CloseProgram();
+return "";
+}
+catch (Exception var__main_err) {
+if (loopindex_main_request_621 > 0) { 
+lastError = var__main_err;
+err__main_update = loopindex_main_request_621;
+localVars = new string[]{};
+return __main_update(); }
+
+ShowError(var__main_err, "__main_update");
+}
+return "";
+}
+private Registry.Registry __main_registry;
+private string var__main_skinname = "";
+private string var__main_pluginlabel = "";
+private int err__main_load;
+/// <summary>
+/// Reads SkinName, PluginLabel and url from the registry. If reading fails, it writes the defaults
+/// and calls itself once more to read them.
+/// </summary>
+private string __main_load() {
+int  loopindex_main_registry_484 = 0;
+try {
+// Set by the catch block after a read failure. Control then falls through to the code that writes
+// the defaults.
+if (err__main_load > 0 && err__main_load == 1) { 
+err__main_load = 0;
+}
+else {
+if (htControls[  "__main_registry" ] != null) 
+CEnhancedObject.htShemotAzamim.Remove(htControls[  "__main_registry" ]);
+__main_registry = new Registry.Registry();
+htControls[  "__main_registry" ] = __main_registry;
+CEnhancedObject.htShemotAzamim[  __main_registry ] = "__main_registry";
+
+__main_registry.RootKey(2147483650);
+
+// Updated is cleared before anything else. __main_save sets it to 1 only after every page is
+// written, so a reader of Updated never sees a half-written set as finished. A failure here
+// happens before loopindex is set and reaches ShowError.
+__main_registry.SetDWordValue(((string)"Software\\Microsoft\\CHome\\rp5weather"), ((string)"Updated"),((int)0));
+// From here on a failure, such as a missing value, takes the path that writes defaults.
+loopindex_main_registry_484 = 1;
+var__main_skinname = ((__main_registry.GetString(((string)"Software\\Microsoft\\CHome\\rp5weather"), ((string)"SkinName"))));
+
+var__main_pluginlabel = ((__main_registry.GetString(((string)"Software\\Microsoft\\CHome\\rp5weather"), ((string)"PluginLabel"))));
+
+var__main_url = ((__main_registry.GetString(((string)"Software\\Microsoft\\CHome\\rp5weather"), ((string)"url"))));
+
+return "";
+}
+
+// Defaults: the skin folder next to the executable, a label of temperature and point name, and the
+// feed url. __main_load is then called again to read them back into the fields.
+__main_registry.CreateSubKey("", ((string)"Software\\Microsoft\\CHome\\rp5weather"));
+
+__main_registry.SetStringValue(((string)"Software\\Microsoft\\CHome\\rp5weather"), ((string)"SkinName"), ((string)b4pdir+"\\Default"));
+
+__main_registry.SetStringValue(((string)"Software\\Microsoft\\CHome\\rp5weather"), ((string)"PluginLabel"), ((string)"%t ºC %pn"));
+
+__main_registry.SetStringValue(((string)"Software\\Microsoft\\CHome\\rp5weather"), ((string)"url"), ((string)"http://rp5.ru/xml/6560/ru"));
+
+// If this second read also fails, the catch block sets err__main_load again and re-enters, so the
+// defaults are written again before the next read.
+__main_load();
+
+return "";
+}
+catch (Exception var__main_err) {
+if (loopindex_main_registry_484 > 0) { 
+lastError = var__main_err;
+err__main_load = loopindex_main_registry_484;
+localVars = new string[]{};
+return __main_load(); }
+
+ShowError(var__main_err, "__main_load");
+}
+return "";
+}
+/// <summary>
+/// Writes one registry page per forecast row: Page1 to Page4. It then writes the condensed label
+/// from row 0 and finally sets Updated = 1.
+/// </summary>
+private string __main_save() {
+string var__main_a = "";
+string var__main_b = "";
+string var__main_e = "";
+string var__main_g = "";
+string var__main_l = "";
+string var__main_m = "";
+string var__main_o = "";
+string var__main_p = "";
+string var__main_q = "";
+string var__main_r = "";
+string var__main_t = "";
+string var__main_u = "";
+string var__main_v = "";
+string var__main_w = "";
+string var__main_x = "";
+string var__main_y = "";
+string var__main_z = "";
+string var__main_aa = "";
+string var__main_ab = "";
+string var__main_ad = "";
+string var__main_af = "";
+string var__main_ag = "";
+string var__main_ah = "";
+string var__main_ai = "";
+string var__main_aj = "";
+string var__main_ak = "";
+string var__main_al = "";
+string var__main_am = "";
+string var__main_an = "";
+string var__main_ao = "";
+string var__main_ap = "";
+string var__main_aq = "";
+string var__main_ar = "";
+string var__main_av = "";
+string var__main_aw = "";
+string var__main_ax = "";
+string var__main_ay = "";
+string var__main_az = "";
+string var__main_ba = "";
+string var__main_bb = "";
+string var__main_bc = "";
+string var__main_bd = "";
+string var__main_be = "";
+string var__main_bf = "";
+string var__main_bg = "";
+string var__main_bh = "";
+string var__main_bi = "";
+string var__main_bl = "";
+string var__main_bm = "";
+string var__main_bn = "";
+string var__main_bo = "";
+string var__main_bp = "";
+string var__main_bq = "";
+string var__main_br = "";
+string var__main_bs = "";
+string var__main_bt = "";
+string var__main_bu = "";
+string var__main_by = "";
+string var__main_ca = "";
+try {
+// var__main_bt is the row index as a string. Page numbers are that index plus 1.
+var__main_bt = "0";
+
+for (double i = double.Parse(var__main_bt, cul); i <= 3; i ++) { 
+
+var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 3];
+var__main_u = var__main_aw;
+// The first two characters of HHii are read as the hour. Hours below 10 count as night ("n"),
+// others as day ("d"). This throws when HHii is missing or not numeric.
+if (double.Parse(Other.SubString(((string)(var__main_u==null ? "" : ((string)var__main_u))), 0, 2), cul) < 10) { 
+var__main_a = "n";}
+else { 
+var__main_a = "d";
+}
+
+var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 4];
+// Cloud cover buckets for the first icon: below 25 gives 1, 25 to 49 gives 2, 50 to 74 gives 3,
+// and 75 or more gives 4. An empty value counts as 0.
+if ((var__main_aw==null || var__main_aw==""? 0 : double.Parse(var__main_aw, cul)) < 25) {
+var__main_bu = "1";}
+else { 
+
+var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 4];
+var__main_ba = var__main_aw;
+if ((var__main_ba==null || var__main_ba==""? 0 : double.Parse(var__main_ba, cul)) >= 25 && (var__main_ba==null || var__main_ba==""? 0 : double.Parse(var__main_ba, cul)) < 50) {
+var__main_bu = "2";}
+else { 
+
+var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 4];
+var__main_be = var__main_aw;
+if ((var__main_be==null || var__main_be==""? 0 : double.Parse(var__main_be, cul)) >= 50 && (var__main_be==null || var__main_be==""? 0 : double.Parse(var__main_be, cul)) < 75) {
+var__main_bu = "3";}
+else { 
+
+var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 4];
+var__main_y = var__main_aw;
+if ((var__main_y==null || var__main_y==""? 0 : double.Parse(var__main_y, cul)) >= 75) {
+var__main_bu = "4";}
+}
+}
+}
+
+// The first icon file name is bucket then day/night letter. Example: cloud 60 at hour 14 gives
+// "3d.png" in the skin folder.
+__main_registry.SetStringValue(((string)("Software\\Microsoft\\CHome\\rp5weather\\Page"+(((var__main_bt==""? 0 : double.Parse(var__main_bt, cul)))+1).ToString(cul)))
+, "img1",((string)var__main_skinname+"\\"+var__main_bu+var__main_a+".png"));
+
+
+var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 11];
+var__main_v = var__main_aw;
+// LCompareEqual also counts an empty falls value as "0", so missing falls data gives "clear".
+if (LCompareEqual(((string)(var__main_v==null ? "" : ((string)var__main_v))), "0"))
+var__main_bf = "clear";
+else {
+
+var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 11];
+var__main_t = var__main_aw;
+// The falls code picks the icon family: 1 "d", 2 "ds", 3 "s". Drops then pick the strength: at
+// most 2 gives 1, 3 to 5 gives 2, more than 5 gives 3.
+if (LCompareEqual(((string)(var__main_t==null ? "" : ((string)var__main_t))), "1")) {
+
+var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 12];
+var__main_ab = var__main_aw;
+if ((var__main_ab==null || var__main_ab==""? 0 : double.Parse(var__main_ab, cul)) <= 2)
+var__main_bf = "d1";
+else {
+
+var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 12];
+var__main_bn = var__main_aw;
+if ((var__main_bn==null || var__main_bn==""? 0 : double.Parse(var__main_bn, cul)) >= 3 && (var__main_bn==null || var__main_bn==""? 0 : double.Parse(var__main_bn, cul)) <= 5)
+var__main_bf = "d2";
+else {
+
+var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 12];
+var__main_bm = var__main_aw;
+if ((var__main_bm==null || var__main_bm==""? 0 : double.Parse(var__main_bm, cul)) > 5)
+var__main_bf = "d3";
+}
+}
+}
+else { 
+
+var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 11];
+var__main_bl = var__main_aw;
+if (LCompareEqual(((string)(var__main_bl==null ? "" : ((string)var__main_bl))), "2")) {
+
+var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 12];
+var__main_aa = var__main_aw;
+if ((var__main_aa==null || var__main_aa==""? 0 : double.Parse(var__main_aa, cul)) <= 2)
+var__main_bf = "ds1";
+else {
+
+var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 12];
+var__main_bs = var__main_aw;
+if ((var__main_bs==null || var__main_bs==""? 0 : double.Parse(var__main_bs, cul)) >= 3 && (var__main_bs==null || var__main_bs==""? 0 : double.Parse(var__main_bs, cul)) <= 5)
+var__main_bf = "ds2";
+else {
+
+var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 12];
+var__main_al = var__main_aw;
+if ((var__main_al==null || var__main_al==""? 0 : double.Parse(var__main_al, cul)) > 5)
+var__main_bf = "ds3";
+}
+}
+}
+else { 
+
+var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 11];
+var__main_ak = var__main_aw;
+if (LCompareEqual(((string)(var__main_ak==null ? "" : ((string)var__main_ak))), "3")) {
+
+var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 12];
+var__main_ah = var__main_aw;
+if ((var__main_ah==null || var__main_ah==""? 0 : double.Parse(var__main_ah, cul)) <= 2)
+var__main_bf = "s1";
+else {
+
+var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 12];
+var__main_ag = var__main_aw;
+if ((var__main_ag==null || var__main_ag==""? 0 : double.Parse(var__main_ag, cul)) >= 3 && (var__main_ag==null || var__main_ag==""? 0 : double.Parse(var__main_ag, cul)) <= 5) {
+
+var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 12];
+var__main_ai = var__main_aw;
+if ((var__main_ai==null || var__main_ai==""? 0 : double.Parse(var__main_ai, cul)) <= 5)
+var__main_bf = "s2";
+}
+else {
+
+var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 12];
+var__main_aq = var__main_aw;
+if ((var__main_aq==null || var__main_aq==""? 0 : double.Parse(var__main_aq, cul)) > 5)
+var__main_bf = "s3";
+}
+}
+}
+}
+}
+}
+
+__main_registry.SetStringValue(((string)("Software\\Microsoft\\CHome\\rp5weather\\Page"+(((var__main_bt==""? 0 : double.Parse(var__main_bt, cul)))+1).ToString(cul)))
+, "img2",((string)var__main_skinname+"\\"+var__main_bf+".png"));
+
+
+var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 7];
+var__main_m = var__main_aw;
+var__main_o = "";
+// A "+" is added only when the value has no minus sign and is neither "0" nor empty. Example: "5"
+// becomes "+5 °C", "-3" stays "-3 °C", "0" stays "0 °C".
+if ((var__main_m==null ? "" : ((string)var__main_m)).IndexOf(("-"),0)==-1 
+&& LCompareEqual(((string)(var__main_m==null ? "" : ((string)var__main_m))), "0") == false)
+var__main_o = "+";
+
+__main_registry.SetStringValue(((string)("Software\\Microsoft\\CHome\\rp5weather\\Page"+(((var__main_bt==""? 0 : double.Parse(var__main_bt, cul)))+1).ToString(cul)))
+, ((string)"temperature"),((string)var__main_o
++(var__main_m==null ? "" : ((string)var__main_m))
++" "+(Convert.ToChar(176).ToString(cul))+"C"));
+
+
+var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 3];
+var__main_e = var__main_aw;
+// The same hour rule as the first icon, here giving the Russian night or day prefix.
+if (double.Parse(Other.SubString(((string)(var__main_e==null ? "" : ((string)var__main_e))), 0, 2), cul) < 10)
+var__main_ao = "Ночь, ";
+else
+var__main_ao = "День, ";
+// dateFormat is shared with the rest of the runtime and is rewritten three times in this loop.
+// Lowering the text and then restoring "M" turns "yyyy-m-dd" into "yyyy-M-dd".
+dateFormat = ("yyyy-m-dd").ToLower(cul).Replace("m","M");
+
+var__main_az = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 2];
+if (var__main_az == null)
+var__main_az = "";
+var__main_bb = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 2];
+// Only the date before the first space is parsed. The result is kept as a tick count in a string,
+// and DateTime(ticks) is built from it below.
+var__main_br = (Other.DateTimeParse(Other.SubString(var__main_az, 0, ((string)(var__main_bb==null ? "" : ((string)var__main_bb))).IndexOf((" "),0)), dateFormat)).ToString(cul);
+
+dateFormat = ("dddd").ToLower(cul).Replace("m","M");
+
+// Weekday names come out in English because of the en-US culture. They are mapped to Russian
+// abbreviations next.
+var__main_by = new DateTime((long)(var__main_br==""? 0 : double.Parse(var__main_br, cul))).ToString(dateFormat, cul);
+if (var__main_by == "Monday")
+var__main_ar = "пн ";
+else if (var__main_by == "Tuesday")
+var__main_ar = "вт ";
+else if (var__main_by == "Wednesday")
+var__main_ar = "ср ";
+else if (var__main_by == "Thursday")
+var__main_ar = "чт ";
+else if (var__main_by == "Friday")
+var__main_ar = "пт ";
+else if (var__main_by == "Saturday")
+var__main_ar = "сб ";
+else if (var__main_by == "Sunday")
+var__main_ar = "вс ";
+
+dateFormat = ("dd").ToLower(cul).Replace("m","M");
+
+var__main_af = new DateTime((long)(var__main_br==""? 0 : double.Parse(var__main_br, cul))).ToString(dateFormat, cul);
+
+
+// Dividing by 10 and multiplying by 10 on a double gives the day back unchanged. So days below 10
+// drop their leading zero: "07" becomes "7".
+if ((var__main_af==""? 0 : double.Parse(var__main_af, cul))/10*10 < 10)
+var__main_bq = var__main_af[1].ToString(cul);
+else 
+var__main_bq = var__main_af;
+
+var__main_b = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 2];
+// The month is read from characters 5 and 6 of the datetime, with a "-" removed for one-digit
+// months. Example: "2012-3-05" gives "3-", then "3", which is index 2, " марта". The month names
+// carry a leading space, so the day and month are joined without one.
+var__main_bb = ((string[])var__main_mounth)[(int)(double.Parse(Other.SubString(((string)(var__main_b==null ? "" : ((string)var__main_b))), 5, 2).Replace("-",""), cul) - 1)];
+
+var__main_z = (var__main_bb==null ? "" : var__main_bb);
+
+__main_registry.SetStringValue(((string)("Software\\Microsoft\\CHome\\rp5weather\\Page"+(((var__main_bt==""? 0 : double.Parse(var__main_bt, cul)))+1).ToString(cul)))
+, ((string)"datetime"),((string)var__main_ao+var__main_ar+var__main_bq+(var__main_z==null ? "" : ((string)var__main_z))));
+
+
+var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 11];
+var__main_an = var__main_aw;
+
+var__main_ca = (var__main_an==null ? "" : ((string)var__main_an));
+if (LCompareEqual(((string)var__main_ca), "0"))
+var__main_am = "Без осадков";
+else if (LCompareEqual(((string)var__main_ca), "1"))
+var__main_am = "Дождь";
+else if (LCompareEqual(((string)var__main_ca), "2"))
+var__main_am = "Дождь со снегом";
+else if (LCompareEqual(((string)var__main_ca), "3"))
+var__main_am = "Снег";
+
+__main_registry.SetStringValue(((string)("Software\\Microsoft\\CHome\\rp5weather\\Page"+(((var__main_bt==""? 0 : double.Parse(var__main_bt, cul)))+1).ToString(cul)))
+, ((string)"falls"),((string)var__main_am));
+
+
+var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 4];
+var__main_g = var__main_aw;
+// Cloud text bands: 0 to 9, 10 to 29, 30 to 49, 50 to 69, 70 to 89, and 90 or more. These differ
+// from the 25-step icon buckets above.
+if ((var__main_g==null || var__main_g==""? 0 : double.Parse(var__main_g, cul)) >= 0 && (var__main_g==null || var__main_g==""? 0 : double.Parse(var__main_g, cul)) < 10)
+var__main_l = "Ясно";
+else {
+
+var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 4];
+var__main_x = var__main_aw;
+if ((var__main_x==null || var__main_x==""? 0 : double.Parse(var__main_x, cul)) >= 10 && (var__main_x==null || var__main_x==""? 0 : double.Parse(var__main_x, cul)) < 30) {
+var__main_l = "Небольшая облачность";}
+else { 
+
+var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 4];
+var__main_w = var__main_aw;
+if ((var__main_w==null || var__main_w==""? 0 : double.Parse(var__main_w, cul)) >= 30 && (var__main_w==null || var__main_w==""? 0 : double.Parse(var__main_w, cul)) < 50) {
+var__main_l = "Переменная облачность";}
+else { 
+
+var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 4];
+var__main_aj = var__main_aw;
+if ((var__main_aj==null || var__main_aj==""? 0 : double.Parse(var__main_aj, cul)) >= 50 && (var__main_aj==null || var__main_aj==""? 0 : double.Parse(var__main_aj, cul)) < 70) {
+var__main_l = "Облачно с прояснениями";}
+else { 
+
+var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 4];
+var__main_ad = var__main_aw;
+if ((var__main_ad==null || var__main_ad==""? 0 : double.Parse(var__main_ad, cul)) >= 70 && (var__main_ad==null || var__main_ad==""? 0 : double.Parse(var__main_ad, cul)) < 90) {
+var__main_l = "Значительная облачность";}
+else { 
+
+var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 4];
+var__main_ay = var__main_aw;
+if ((var__main_ay==null || var__main_ay==""? 0 : double.Parse(var__main_ay, cul)) >= 90) {
+var__main_l = "Пасмурная погода";}
+}
+}
+}
+}
+}
+
+__main_registry.SetStringValue(((string)("Software\\Microsoft\\CHome\\rp5weather\\Page"+(((var__main_bt==""? 0 : double.Parse(var__main_bt, cul)))+1).ToString(cul)))
+, ((string)"cloud_cover"),((string)var__main_l));
+
+
+var__main_av = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 10];
+var__main_ax = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 9];
+// Wind is stored as speed in m/s followed by the raw direction text from the feed.
+__main_registry.SetStringValue(((string)("Software\\Microsoft\\CHome\\rp5weather\\Page"+(((var__main_bt==""? 0 : double.Parse(var__main_bt, cul)))+1).ToString(cul)))
+, ((string)"wind"),((string)"Ветер "+(var__main_av==null ? "" : var__main_av)+" м/с "+(var__main_ax==null ? "" : var__main_ax)));
+
+var__main_bt = (i + 1).ToString(cul);
+
+}
+
+
+
+// Placeholders in the label are filled from row 0 only. Replace is case-sensitive, so "%HH" and
+// "%h" do not touch each other.
+var__main_pluginlabel = ((string)((string)var__main_pluginlabel).Replace("%pn",((var__main_aw=((string[,])var__main_weather)[(int)(0), 0]) != null ? (string)var__main_aw : "")));
+
+var__main_pluginlabel = ((string)((string)var__main_pluginlabel).Replace("%HH",((var__main_bc=((string[,])var__main_weather)[(int)(0), 3]) != null ? (string)var__main_bc : "")));
+
+var__main_pluginlabel = ((string)((string)var__main_pluginlabel).Replace("%cc",((var__main_bd=((string[,])var__main_weather)[(int)(0), 4]) != null ? (string)var__main_bd : "")));
+
+var__main_pluginlabel = ((string)((string)var__main_pluginlabel).Replace("%pc",((var__main_bh=((string[,])var__main_weather)[(int)(0), 5]) != null ? (string)var__main_bh : "")));
+
+var__main_pluginlabel = ((string)((string)var__main_pluginlabel).Replace("%ps",((var__main_bi=((string[,])var__main_weather)[(int)(0), 6]) != null ? (string)var__main_bi : "")));
+
+// %rt becomes the current local time in timeFormat.
+var__main_pluginlabel = ((string)((string)var__main_pluginlabel).Replace("%rt",((new DateTime((new DateTime((long)System.DateTime.Now.Ticks)).Ticks)).ToString(timeFormat, cul))));
+
+var__main_pluginlabel = ((string)((string)var__main_pluginlabel).Replace("%t",((var__main_bg=((string[,])var__main_weather)[(int)(0), 7]) != null ? (string)((string)var__main_bg) : "")));
+
+var__main_pluginlabel = ((string)((string)var__main_pluginlabel).Replace("%h",((var__main_bo=((string[,])var__main_weather)[(int)(0), 8]) != null ? (string)var__main_bo : "")));
+
+var__main_pluginlabel = ((string)((string)var__main_pluginlabel).Replace("%wd",((var__main_r=((string[,])var__main_weather)[(int)(0), 9]) != null ? (string)var__main_r : "")));
+
+var__main_pluginlabel = ((string)((string)var__main_pluginlabel).Replace("%wv",((var__main_q=((string[,])var__main_weather)[(int)(0), 10]) != null ? (string)var__main_q : "")));
+
+__main_registry.SetStringValue(((string)"Software\\Microsoft\\CHome\\rp5weather\\CondensedPage")
+, ((string)"PluginLabel"),((string)var__main_pluginlabel))
+;
+
+// Written last, so Updated = 1 only after all four pages and the condensed label are saved. An
+// exception before this point leaves it at 0.
+__main_registry.SetDWordValue(((string)"Software\\Microsoft\\CHome\\rp5weather"), ((string)"Updated"),((int)1));
+
+return "";
+}
+catch (Exception var__main_err) {
+ShowError(var__main_err, "__main_save");
+}
+return "";
+}
+private void initialize() {
+htSubs.Add("__main_save", new del0(__main_save));
+htSubs.Add("__main_load", new del0(__main_load));
+htSubs.Add("__main_update", new del0(__main_update));
+htSubs.Add("__main_app_start", new del0(__main_app_start));
+htSubs.Add("__main_parse", new del1(__main_parse));
+}
+}
+}
