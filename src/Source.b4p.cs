@@ -191,7 +191,7 @@ string var__main_b = "";
 string var__main_c = "";
 string var__main_d = "";
 string var__main_e = "";
-int  loopindex_main_b_751 = 0;
+int  errorLabel = 0;
 try {
 // Re-entry after a caught exception. The catch block stores err__main_parse = 1 and the locals,
 // then calls this method again. That call restores them and returns at once, so the first failure
@@ -208,7 +208,7 @@ err__main_parse = 0;
 return "";}
 }
 // From here on an exception takes the quiet re-entry path instead of ShowError.
-loopindex_main_b_751 = 1;
+errorLabel = 1;
 
 // Index positions are kept as invariant-culture strings and parsed back where used. The ==""
 // guards treat an empty position as 0.
@@ -324,10 +324,10 @@ var__main_a = (i + 1).ToString(cul);
 return "";
 }
 catch (Exception var__main_err) {
-// Only failures after loopindex is set go to the silent re-entry. Earlier ones reach ShowError.
-if (loopindex_main_b_751 > 0) { 
+// Only failures after errorLabel is set go to the silent re-entry. Earlier ones reach ShowError.
+if (errorLabel > 0) { 
 lastError = var__main_err;
-err__main_parse = loopindex_main_b_751;
+err__main_parse = errorLabel;
 localVars = new string[]{var__main_a, var__main_b, var__main_c, var__main_d, var__main_e};
 return __main_parse(var__main_temp); }
 
@@ -365,14 +365,14 @@ private int err__main_update;
 /// goes straight to closing.
 /// </summary>
 private string __main_update() {
-int  loopindex_main_request_621 = 0;
+int  errorLabel = 0;
 try {
 // Set only by the catch block below, so that re-entry closes without trying the request again.
-if (err__main_update > 0 && err__main_update == 1) { 
+if (err__main_update == 1) { 
 err__main_update = 0;
 }
 else {
-loopindex_main_request_621 = 1;
+errorLabel = 1;
 // The literal comparison always picks the wait cursor. The matching call after the save always
 // picks the default cursor.
 System.Windows.Forms.Cursor.Current = ("true".ToLower(cul)=="true" ? System.Windows.Forms.Cursors.WaitCursor : System.Windows.Forms.Cursors.Default);
@@ -414,9 +414,9 @@ CloseProgram();
 return "";
 }
 catch (Exception var__main_err) {
-if (loopindex_main_request_621 > 0) { 
+if (errorLabel > 0) { 
 lastError = var__main_err;
-err__main_update = loopindex_main_request_621;
+err__main_update = errorLabel;
 localVars = new string[]{};
 return __main_update(); }
 
@@ -433,11 +433,11 @@ private int err__main_load;
 /// and calls itself once more to read them.
 /// </summary>
 private string __main_load() {
-int  loopindex_main_registry_484 = 0;
+int  errorLabel = 0;
 try {
 // Set by the catch block after a read failure. Control then falls through to the code that writes
 // the defaults.
-if (err__main_load > 0 && err__main_load == 1) { 
+if (err__main_load == 1) { 
 err__main_load = 0;
 }
 else {
@@ -451,10 +451,10 @@ __main_registry.RootKey(2147483650);
 
 // Updated is cleared before anything else. __main_save sets it to 1 only after every page is
 // written, so a reader of Updated never sees a half-written set as finished. A failure here
-// happens before loopindex is set and reaches ShowError.
+// happens before errorLabel is set and reaches ShowError.
 __main_registry.SetDWordValue(((string)"Software\\Microsoft\\CHome\\rp5weather"), ((string)"Updated"),((int)0));
 // From here on a failure, such as a missing value, takes the path that writes defaults.
-loopindex_main_registry_484 = 1;
+errorLabel = 1;
 var__main_skinname = ((__main_registry.GetString(((string)"Software\\Microsoft\\CHome\\rp5weather"), ((string)"SkinName"))));
 
 var__main_pluginlabel = ((__main_registry.GetString(((string)"Software\\Microsoft\\CHome\\rp5weather"), ((string)"PluginLabel"))));
@@ -481,9 +481,9 @@ __main_load();
 return "";
 }
 catch (Exception var__main_err) {
-if (loopindex_main_registry_484 > 0) { 
+if (errorLabel > 0) { 
 lastError = var__main_err;
-err__main_load = loopindex_main_registry_484;
+err__main_load = errorLabel;
 localVars = new string[]{};
 return __main_load(); }
 
