@@ -167,12 +167,11 @@ catch (Exception ex) {
 	MessageBox.Show("Error loading program.\n"+ex.Message, "Basic4ppc", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
 }
 }
-private object var__main_weather;
-private object var__main_mounth;
+private string[,] var__main_weather;
+private string[] var__main_mounth;
 private string _globals() {
 // 4 forecast rows by 13 columns. The column meanings are listed on __main_parse.
 var__main_weather = new string[4,13];
-var__main_mounth = new string[12];
 // Month names in the genitive with a leading space, in month order from January. Index = month -
 // 1.
 var__main_mounth = new String[] {" января", " февраля", " марта", " апреля", " мая", " июня", " июля", " августа", " сентября", " октября", " ноября", " декабря"};
@@ -219,14 +218,14 @@ var__main_b = var__main_temp.IndexOf("<point_name_trim>", 0).ToString(cul);
 // in the text is skipped.
 var__main_d = var__main_temp.IndexOf("</point_name_trim>", (int)(var__main_b==""? 0 : double.Parse(var__main_b, cul))).ToString(cul);
 
-((string[,])var__main_weather)[0, 0] = Other.SubString(var__main_temp, (int)((var__main_b==""? 0 : double.Parse(var__main_b, cul)) + 17), (int)((var__main_d==""? 0 : double.Parse(var__main_d, cul)) - (var__main_b==""? 0 : double.Parse(var__main_b, cul)) - 17));
+var__main_weather[0, 0] = Other.SubString(var__main_temp, (int)((var__main_b==""? 0 : double.Parse(var__main_b, cul)) + 17), (int)((var__main_d==""? 0 : double.Parse(var__main_d, cul)) - (var__main_b==""? 0 : double.Parse(var__main_b, cul)) - 17));
 
 var__main_e = var__main_temp.IndexOf("<point_date_time>", (int)(var__main_d==""? 0 : double.Parse(var__main_d, cul))).ToString(cul);
 
 
 var__main_c = var__main_temp.IndexOf("</point_date_time>", (int)(var__main_e==""? 0 : double.Parse(var__main_e, cul))).ToString(cul);
 
-((string[,])var__main_weather)[0, 1] = Other.SubString(var__main_temp, (int)((var__main_e==""? 0 : double.Parse(var__main_e, cul)) + 17), (int)((var__main_c==""? 0 : double.Parse(var__main_c, cul)) - (var__main_e==""? 0 : double.Parse(var__main_e, cul)) - 17));
+var__main_weather[0, 1] = Other.SubString(var__main_temp, (int)((var__main_e==""? 0 : double.Parse(var__main_e, cul)) + 17), (int)((var__main_c==""? 0 : double.Parse(var__main_c, cul)) - (var__main_e==""? 0 : double.Parse(var__main_e, cul)) - 17));
 
 // Drops everything before the first "<time_step>". The per-step searches below start at 0 and must
 // not match tags in the header.
@@ -242,77 +241,77 @@ var__main_b = var__main_temp.IndexOf("<datetime>", 0).ToString(cul);
 
 var__main_d = var__main_temp.IndexOf("</datetime>", (int)(var__main_b==""? 0 : double.Parse(var__main_b, cul))).ToString(cul);
 
-((string[,])var__main_weather)[(int)(var__main_a==""? 0 : int.Parse(var__main_a, cul)), 2] = Other.SubString(var__main_temp, (int)((var__main_b==""? 0 : double.Parse(var__main_b, cul)) + 10), (int)((var__main_d==""? 0 : double.Parse(var__main_d, cul)) - (var__main_b==""? 0 : double.Parse(var__main_b, cul)) - 10));
+var__main_weather[(int)(var__main_a==""? 0 : int.Parse(var__main_a, cul)), 2] = Other.SubString(var__main_temp, (int)((var__main_b==""? 0 : double.Parse(var__main_b, cul)) + 10), (int)((var__main_d==""? 0 : double.Parse(var__main_d, cul)) - (var__main_b==""? 0 : double.Parse(var__main_b, cul)) - 10));
 
 var__main_b = var__main_temp.IndexOf("<HHii>", 0).ToString(cul);
 
 
 var__main_d = var__main_temp.IndexOf("</HHii>", (int)(var__main_b==""? 0 : double.Parse(var__main_b, cul))).ToString(cul);
 
-((string[,])var__main_weather)[(int)(var__main_a==""? 0 : int.Parse(var__main_a, cul)), 3] = Other.SubString(var__main_temp, (int)((var__main_b==""? 0 : double.Parse(var__main_b, cul)) + 6), (int)((var__main_d==""? 0 : double.Parse(var__main_d, cul)) - (var__main_b==""? 0 : double.Parse(var__main_b, cul)) - 6));
+var__main_weather[(int)(var__main_a==""? 0 : int.Parse(var__main_a, cul)), 3] = Other.SubString(var__main_temp, (int)((var__main_b==""? 0 : double.Parse(var__main_b, cul)) + 6), (int)((var__main_d==""? 0 : double.Parse(var__main_d, cul)) - (var__main_b==""? 0 : double.Parse(var__main_b, cul)) - 6));
 
 var__main_b = var__main_temp.IndexOf("<cloud_cover>", 0).ToString(cul);
 
 
 var__main_d = var__main_temp.IndexOf("</cloud_cover>", (int)(var__main_b==""? 0 : double.Parse(var__main_b, cul))).ToString(cul);
 
-((string[,])var__main_weather)[(int)(var__main_a==""? 0 : int.Parse(var__main_a, cul)), 4] = Other.SubString(var__main_temp, (int)((var__main_b==""? 0 : double.Parse(var__main_b, cul)) + 13), (int)((var__main_d==""? 0 : double.Parse(var__main_d, cul)) - (var__main_b==""? 0 : double.Parse(var__main_b, cul)) - 13));
+var__main_weather[(int)(var__main_a==""? 0 : int.Parse(var__main_a, cul)), 4] = Other.SubString(var__main_temp, (int)((var__main_b==""? 0 : double.Parse(var__main_b, cul)) + 13), (int)((var__main_d==""? 0 : double.Parse(var__main_d, cul)) - (var__main_b==""? 0 : double.Parse(var__main_b, cul)) - 13));
 
 var__main_b = var__main_temp.IndexOf("<precipitation>", 0).ToString(cul);
 
 
 var__main_d = var__main_temp.IndexOf("</precipitation>", (int)(var__main_b==""? 0 : double.Parse(var__main_b, cul))).ToString(cul);
 
-((string[,])var__main_weather)[(int)(var__main_a==""? 0 : int.Parse(var__main_a, cul)), 5] = Other.SubString(var__main_temp, (int)((var__main_b==""? 0 : double.Parse(var__main_b, cul)) + 15), (int)((var__main_d==""? 0 : double.Parse(var__main_d, cul)) - (var__main_b==""? 0 : double.Parse(var__main_b, cul)) - 15));
+var__main_weather[(int)(var__main_a==""? 0 : int.Parse(var__main_a, cul)), 5] = Other.SubString(var__main_temp, (int)((var__main_b==""? 0 : double.Parse(var__main_b, cul)) + 15), (int)((var__main_d==""? 0 : double.Parse(var__main_d, cul)) - (var__main_b==""? 0 : double.Parse(var__main_b, cul)) - 15));
 
 var__main_b = var__main_temp.IndexOf("<pressure>", 0).ToString(cul);
 
 
 var__main_d = var__main_temp.IndexOf("</pressure>", (int)(var__main_b==""? 0 : double.Parse(var__main_b, cul))).ToString(cul);
 
-((string[,])var__main_weather)[(int)(var__main_a==""? 0 : int.Parse(var__main_a, cul)), 6] = Other.SubString(var__main_temp, (int)((var__main_b==""? 0 : double.Parse(var__main_b, cul)) + 10), (int)((var__main_d==""? 0 : double.Parse(var__main_d, cul)) - (var__main_b==""? 0 : double.Parse(var__main_b, cul)) - 10));
+var__main_weather[(int)(var__main_a==""? 0 : int.Parse(var__main_a, cul)), 6] = Other.SubString(var__main_temp, (int)((var__main_b==""? 0 : double.Parse(var__main_b, cul)) + 10), (int)((var__main_d==""? 0 : double.Parse(var__main_d, cul)) - (var__main_b==""? 0 : double.Parse(var__main_b, cul)) - 10));
 
 var__main_b = var__main_temp.IndexOf("<temperature>", 0).ToString(cul);
 
 
 var__main_d = var__main_temp.IndexOf("</temperature>", (int)(var__main_b==""? 0 : double.Parse(var__main_b, cul))).ToString(cul);
 
-((string[,])var__main_weather)[(int)(var__main_a==""? 0 : int.Parse(var__main_a, cul)), 7] = Other.SubString(var__main_temp, (int)((var__main_b==""? 0 : double.Parse(var__main_b, cul)) + 13), (int)((var__main_d==""? 0 : double.Parse(var__main_d, cul)) - (var__main_b==""? 0 : double.Parse(var__main_b, cul)) - 13));
+var__main_weather[(int)(var__main_a==""? 0 : int.Parse(var__main_a, cul)), 7] = Other.SubString(var__main_temp, (int)((var__main_b==""? 0 : double.Parse(var__main_b, cul)) + 13), (int)((var__main_d==""? 0 : double.Parse(var__main_d, cul)) - (var__main_b==""? 0 : double.Parse(var__main_b, cul)) - 13));
 
 var__main_b = var__main_temp.IndexOf("<humidity>", 0).ToString(cul);
 
 
 var__main_d = var__main_temp.IndexOf("</humidity>", (int)(var__main_b==""? 0 : double.Parse(var__main_b, cul))).ToString(cul);
 
-((string[,])var__main_weather)[(int)(var__main_a==""? 0 : int.Parse(var__main_a, cul)), 8] = Other.SubString(var__main_temp, (int)((var__main_b==""? 0 : double.Parse(var__main_b, cul)) + 10), (int)((var__main_d==""? 0 : double.Parse(var__main_d, cul)) - (var__main_b==""? 0 : double.Parse(var__main_b, cul)) - 10));
+var__main_weather[(int)(var__main_a==""? 0 : int.Parse(var__main_a, cul)), 8] = Other.SubString(var__main_temp, (int)((var__main_b==""? 0 : double.Parse(var__main_b, cul)) + 10), (int)((var__main_d==""? 0 : double.Parse(var__main_d, cul)) - (var__main_b==""? 0 : double.Parse(var__main_b, cul)) - 10));
 
 var__main_b = var__main_temp.IndexOf("<wind_direction>", 0).ToString(cul);
 
 
 var__main_d = var__main_temp.IndexOf("</wind_direction>", (int)(var__main_b==""? 0 : double.Parse(var__main_b, cul))).ToString(cul);
 
-((string[,])var__main_weather)[(int)(var__main_a==""? 0 : int.Parse(var__main_a, cul)), 9] = Other.SubString(var__main_temp, (int)((var__main_b==""? 0 : double.Parse(var__main_b, cul)) + 16), (int)((var__main_d==""? 0 : double.Parse(var__main_d, cul)) - (var__main_b==""? 0 : double.Parse(var__main_b, cul)) - 16));
+var__main_weather[(int)(var__main_a==""? 0 : int.Parse(var__main_a, cul)), 9] = Other.SubString(var__main_temp, (int)((var__main_b==""? 0 : double.Parse(var__main_b, cul)) + 16), (int)((var__main_d==""? 0 : double.Parse(var__main_d, cul)) - (var__main_b==""? 0 : double.Parse(var__main_b, cul)) - 16));
 
 var__main_b = var__main_temp.IndexOf("<wind_velocity>", 0).ToString(cul);
 
 
 var__main_d = var__main_temp.IndexOf("</wind_velocity>", (int)(var__main_b==""? 0 : double.Parse(var__main_b, cul))).ToString(cul);
 
-((string[,])var__main_weather)[(int)(var__main_a==""? 0 : int.Parse(var__main_a, cul)), 10] = Other.SubString(var__main_temp, (int)((var__main_b==""? 0 : double.Parse(var__main_b, cul)) + 15), (int)((var__main_d==""? 0 : double.Parse(var__main_d, cul)) - (var__main_b==""? 0 : double.Parse(var__main_b, cul)) - 15));
+var__main_weather[(int)(var__main_a==""? 0 : int.Parse(var__main_a, cul)), 10] = Other.SubString(var__main_temp, (int)((var__main_b==""? 0 : double.Parse(var__main_b, cul)) + 15), (int)((var__main_d==""? 0 : double.Parse(var__main_d, cul)) - (var__main_b==""? 0 : double.Parse(var__main_b, cul)) - 15));
 
 var__main_b = var__main_temp.IndexOf("<falls>", 0).ToString(cul);
 
 
 var__main_d = var__main_temp.IndexOf("</falls>", (int)(var__main_b==""? 0 : double.Parse(var__main_b, cul))).ToString(cul);
 
-((string[,])var__main_weather)[(int)(var__main_a==""? 0 : int.Parse(var__main_a, cul)), 11] = Other.SubString(var__main_temp, (int)((var__main_b==""? 0 : double.Parse(var__main_b, cul)) + 7), (int)((var__main_d==""? 0 : double.Parse(var__main_d, cul)) - (var__main_b==""? 0 : double.Parse(var__main_b, cul)) - 7));
+var__main_weather[(int)(var__main_a==""? 0 : int.Parse(var__main_a, cul)), 11] = Other.SubString(var__main_temp, (int)((var__main_b==""? 0 : double.Parse(var__main_b, cul)) + 7), (int)((var__main_d==""? 0 : double.Parse(var__main_d, cul)) - (var__main_b==""? 0 : double.Parse(var__main_b, cul)) - 7));
 
 var__main_b = var__main_temp.IndexOf("<drops>", 0).ToString(cul);
 
 
 var__main_d = var__main_temp.IndexOf("</drops>", (int)(var__main_b==""? 0 : double.Parse(var__main_b, cul))).ToString(cul);
 
-((string[,])var__main_weather)[(int)(var__main_a==""? 0 : int.Parse(var__main_a, cul)), 12] = Other.SubString(var__main_temp, (int)((var__main_b==""? 0 : double.Parse(var__main_b, cul)) + 7), (int)((var__main_d==""? 0 : double.Parse(var__main_d, cul)) - (var__main_b==""? 0 : double.Parse(var__main_b, cul)) - 7));
+var__main_weather[(int)(var__main_a==""? 0 : int.Parse(var__main_a, cul)), 12] = Other.SubString(var__main_temp, (int)((var__main_b==""? 0 : double.Parse(var__main_b, cul)) + 7), (int)((var__main_d==""? 0 : double.Parse(var__main_d, cul)) - (var__main_b==""? 0 : double.Parse(var__main_b, cul)) - 7));
 
 // Cuts the text at the step's end marker, searched from offset 5. The next pass's searches from 0
 // then find the following step's tags, not this one's.
@@ -561,7 +560,7 @@ var__main_bt = "0";
 
 for (double i = double.Parse(var__main_bt, cul); i <= 3; i ++) { 
 
-var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 3];
+var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 3];
 var__main_u = var__main_aw;
 // The first two characters of HHii are read as the hour. Hours below 10 count as night ("n"),
 // others as day ("d"). This throws when HHii is missing or not numeric.
@@ -571,26 +570,26 @@ else {
 var__main_a = "d";
 }
 
-var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 4];
+var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 4];
 // Cloud cover buckets for the first icon: below 25 gives 1, 25 to 49 gives 2, 50 to 74 gives 3,
 // and 75 or more gives 4. An empty value counts as 0.
 if ((var__main_aw==null || var__main_aw==""? 0 : double.Parse(var__main_aw, cul)) < 25) {
 var__main_bu = "1";}
 else { 
 
-var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 4];
+var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 4];
 var__main_ba = var__main_aw;
 if ((var__main_ba==null || var__main_ba==""? 0 : double.Parse(var__main_ba, cul)) >= 25 && (var__main_ba==null || var__main_ba==""? 0 : double.Parse(var__main_ba, cul)) < 50) {
 var__main_bu = "2";}
 else { 
 
-var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 4];
+var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 4];
 var__main_be = var__main_aw;
 if ((var__main_be==null || var__main_be==""? 0 : double.Parse(var__main_be, cul)) >= 50 && (var__main_be==null || var__main_be==""? 0 : double.Parse(var__main_be, cul)) < 75) {
 var__main_bu = "3";}
 else { 
 
-var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 4];
+var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 4];
 var__main_y = var__main_aw;
 if ((var__main_y==null || var__main_y==""? 0 : double.Parse(var__main_y, cul)) >= 75) {
 var__main_bu = "4";}
@@ -604,32 +603,32 @@ __main_registry.SetStringValue(((string)("Software\\Microsoft\\CHome\\rp5weather
 , "img1",((string)var__main_skinname+"\\"+var__main_bu+var__main_a+".png"));
 
 
-var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 11];
+var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 11];
 var__main_v = var__main_aw;
 // LCompareEqual also counts an empty falls value as "0", so missing falls data gives "clear".
 if (LCompareEqual(((string)(var__main_v==null ? "" : ((string)var__main_v))), "0"))
 var__main_bf = "clear";
 else {
 
-var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 11];
+var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 11];
 var__main_t = var__main_aw;
 // The falls code picks the icon family: 1 "d", 2 "ds", 3 "s". Drops then pick the strength: at
 // most 2 gives 1, 3 to 5 gives 2, more than 5 gives 3.
 if (LCompareEqual(((string)(var__main_t==null ? "" : ((string)var__main_t))), "1")) {
 
-var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 12];
+var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 12];
 var__main_ab = var__main_aw;
 if ((var__main_ab==null || var__main_ab==""? 0 : double.Parse(var__main_ab, cul)) <= 2)
 var__main_bf = "d1";
 else {
 
-var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 12];
+var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 12];
 var__main_bn = var__main_aw;
 if ((var__main_bn==null || var__main_bn==""? 0 : double.Parse(var__main_bn, cul)) >= 3 && (var__main_bn==null || var__main_bn==""? 0 : double.Parse(var__main_bn, cul)) <= 5)
 var__main_bf = "d2";
 else {
 
-var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 12];
+var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 12];
 var__main_bm = var__main_aw;
 if ((var__main_bm==null || var__main_bm==""? 0 : double.Parse(var__main_bm, cul)) > 5)
 var__main_bf = "d3";
@@ -638,23 +637,23 @@ var__main_bf = "d3";
 }
 else { 
 
-var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 11];
+var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 11];
 var__main_bl = var__main_aw;
 if (LCompareEqual(((string)(var__main_bl==null ? "" : ((string)var__main_bl))), "2")) {
 
-var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 12];
+var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 12];
 var__main_aa = var__main_aw;
 if ((var__main_aa==null || var__main_aa==""? 0 : double.Parse(var__main_aa, cul)) <= 2)
 var__main_bf = "ds1";
 else {
 
-var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 12];
+var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 12];
 var__main_bs = var__main_aw;
 if ((var__main_bs==null || var__main_bs==""? 0 : double.Parse(var__main_bs, cul)) >= 3 && (var__main_bs==null || var__main_bs==""? 0 : double.Parse(var__main_bs, cul)) <= 5)
 var__main_bf = "ds2";
 else {
 
-var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 12];
+var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 12];
 var__main_al = var__main_aw;
 if ((var__main_al==null || var__main_al==""? 0 : double.Parse(var__main_al, cul)) > 5)
 var__main_bf = "ds3";
@@ -663,28 +662,28 @@ var__main_bf = "ds3";
 }
 else { 
 
-var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 11];
+var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 11];
 var__main_ak = var__main_aw;
 if (LCompareEqual(((string)(var__main_ak==null ? "" : ((string)var__main_ak))), "3")) {
 
-var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 12];
+var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 12];
 var__main_ah = var__main_aw;
 if ((var__main_ah==null || var__main_ah==""? 0 : double.Parse(var__main_ah, cul)) <= 2)
 var__main_bf = "s1";
 else {
 
-var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 12];
+var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 12];
 var__main_ag = var__main_aw;
 if ((var__main_ag==null || var__main_ag==""? 0 : double.Parse(var__main_ag, cul)) >= 3 && (var__main_ag==null || var__main_ag==""? 0 : double.Parse(var__main_ag, cul)) <= 5) {
 
-var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 12];
+var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 12];
 var__main_ai = var__main_aw;
 if ((var__main_ai==null || var__main_ai==""? 0 : double.Parse(var__main_ai, cul)) <= 5)
 var__main_bf = "s2";
 }
 else {
 
-var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 12];
+var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 12];
 var__main_aq = var__main_aw;
 if ((var__main_aq==null || var__main_aq==""? 0 : double.Parse(var__main_aq, cul)) > 5)
 var__main_bf = "s3";
@@ -699,7 +698,7 @@ __main_registry.SetStringValue(((string)("Software\\Microsoft\\CHome\\rp5weather
 , "img2",((string)var__main_skinname+"\\"+var__main_bf+".png"));
 
 
-var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 7];
+var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 7];
 var__main_m = var__main_aw;
 var__main_o = "";
 // A "+" is added only when the value has no minus sign and is neither "0" nor empty. Example: "5"
@@ -714,7 +713,7 @@ __main_registry.SetStringValue(((string)("Software\\Microsoft\\CHome\\rp5weather
 +" "+(Convert.ToChar(176).ToString(cul))+"C"));
 
 
-var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 3];
+var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 3];
 var__main_e = var__main_aw;
 // The same hour rule as the first icon, here giving the Russian night or day prefix.
 if (double.Parse(Other.SubString(((string)(var__main_e==null ? "" : ((string)var__main_e))), 0, 2), cul) < 10)
@@ -725,10 +724,10 @@ var__main_ao = "День, ";
 // Lowering the text and then restoring "M" turns "yyyy-m-dd" into "yyyy-M-dd".
 dateFormat = ("yyyy-m-dd").ToLower(cul).Replace("m","M");
 
-var__main_az = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 2];
+var__main_az = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 2];
 if (var__main_az == null)
 var__main_az = "";
-var__main_bb = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 2];
+var__main_bb = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 2];
 // Only the date before the first space is parsed. The result is kept as a tick count in a string,
 // and DateTime(ticks) is built from it below.
 var__main_br = (Other.DateTimeParse(Other.SubString(var__main_az, 0, ((string)(var__main_bb==null ? "" : ((string)var__main_bb))).IndexOf((" "),0)), dateFormat)).ToString(cul);
@@ -765,11 +764,11 @@ var__main_bq = var__main_af[1].ToString(cul);
 else 
 var__main_bq = var__main_af;
 
-var__main_b = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 2];
+var__main_b = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 2];
 // The month is read from characters 5 and 6 of the datetime, with a "-" removed for one-digit
 // months. Example: "2012-3-05" gives "3-", then "3", which is index 2, " марта". The month names
 // carry a leading space, so the day and month are joined without one.
-var__main_bb = ((string[])var__main_mounth)[(int)(double.Parse(Other.SubString(((string)(var__main_b==null ? "" : ((string)var__main_b))), 5, 2).Replace("-",""), cul) - 1)];
+var__main_bb = var__main_mounth[(int)(double.Parse(Other.SubString(((string)(var__main_b==null ? "" : ((string)var__main_b))), 5, 2).Replace("-",""), cul) - 1)];
 
 var__main_z = (var__main_bb==null ? "" : var__main_bb);
 
@@ -777,7 +776,7 @@ __main_registry.SetStringValue(((string)("Software\\Microsoft\\CHome\\rp5weather
 , ((string)"datetime"),((string)var__main_ao+var__main_ar+var__main_bq+(var__main_z==null ? "" : ((string)var__main_z))));
 
 
-var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 11];
+var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 11];
 var__main_an = var__main_aw;
 
 var__main_ca = (var__main_an==null ? "" : ((string)var__main_an));
@@ -794,7 +793,7 @@ __main_registry.SetStringValue(((string)("Software\\Microsoft\\CHome\\rp5weather
 , ((string)"falls"),((string)var__main_am));
 
 
-var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 4];
+var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 4];
 var__main_g = var__main_aw;
 // Cloud text bands: 0 to 9, 10 to 29, 30 to 49, 50 to 69, 70 to 89, and 90 or more. These differ
 // from the 25-step icon buckets above.
@@ -802,31 +801,31 @@ if ((var__main_g==null || var__main_g==""? 0 : double.Parse(var__main_g, cul)) >
 var__main_l = "Ясно";
 else {
 
-var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 4];
+var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 4];
 var__main_x = var__main_aw;
 if ((var__main_x==null || var__main_x==""? 0 : double.Parse(var__main_x, cul)) >= 10 && (var__main_x==null || var__main_x==""? 0 : double.Parse(var__main_x, cul)) < 30) {
 var__main_l = "Небольшая облачность";}
 else { 
 
-var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 4];
+var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 4];
 var__main_w = var__main_aw;
 if ((var__main_w==null || var__main_w==""? 0 : double.Parse(var__main_w, cul)) >= 30 && (var__main_w==null || var__main_w==""? 0 : double.Parse(var__main_w, cul)) < 50) {
 var__main_l = "Переменная облачность";}
 else { 
 
-var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 4];
+var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 4];
 var__main_aj = var__main_aw;
 if ((var__main_aj==null || var__main_aj==""? 0 : double.Parse(var__main_aj, cul)) >= 50 && (var__main_aj==null || var__main_aj==""? 0 : double.Parse(var__main_aj, cul)) < 70) {
 var__main_l = "Облачно с прояснениями";}
 else { 
 
-var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 4];
+var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 4];
 var__main_ad = var__main_aw;
 if ((var__main_ad==null || var__main_ad==""? 0 : double.Parse(var__main_ad, cul)) >= 70 && (var__main_ad==null || var__main_ad==""? 0 : double.Parse(var__main_ad, cul)) < 90) {
 var__main_l = "Значительная облачность";}
 else { 
 
-var__main_aw = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 4];
+var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 4];
 var__main_ay = var__main_aw;
 if ((var__main_ay==null || var__main_ay==""? 0 : double.Parse(var__main_ay, cul)) >= 90) {
 var__main_l = "Пасмурная погода";}
@@ -840,8 +839,8 @@ __main_registry.SetStringValue(((string)("Software\\Microsoft\\CHome\\rp5weather
 , ((string)"cloud_cover"),((string)var__main_l));
 
 
-var__main_av = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 10];
-var__main_ax = ((string[,])var__main_weather)[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 9];
+var__main_av = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 10];
+var__main_ax = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 9];
 // Wind is stored as speed in m/s followed by the raw direction text from the feed.
 __main_registry.SetStringValue(((string)("Software\\Microsoft\\CHome\\rp5weather\\Page"+(((var__main_bt==""? 0 : double.Parse(var__main_bt, cul)))+1).ToString(cul)))
 , ((string)"wind"),((string)"Ветер "+(var__main_av==null ? "" : var__main_av)+" м/с "+(var__main_ax==null ? "" : var__main_ax)));
@@ -854,26 +853,26 @@ var__main_bt = (i + 1).ToString(cul);
 
 // Placeholders in the label are filled from row 0 only. Replace is case-sensitive, so "%HH" and
 // "%h" do not touch each other.
-var__main_pluginlabel = ((string)((string)var__main_pluginlabel).Replace("%pn",((var__main_aw=((string[,])var__main_weather)[(int)(0), 0]) != null ? (string)var__main_aw : "")));
+var__main_pluginlabel = ((string)((string)var__main_pluginlabel).Replace("%pn",((var__main_aw=var__main_weather[(int)(0), 0]) != null ? (string)var__main_aw : "")));
 
-var__main_pluginlabel = ((string)((string)var__main_pluginlabel).Replace("%HH",((var__main_bc=((string[,])var__main_weather)[(int)(0), 3]) != null ? (string)var__main_bc : "")));
+var__main_pluginlabel = ((string)((string)var__main_pluginlabel).Replace("%HH",((var__main_bc=var__main_weather[(int)(0), 3]) != null ? (string)var__main_bc : "")));
 
-var__main_pluginlabel = ((string)((string)var__main_pluginlabel).Replace("%cc",((var__main_bd=((string[,])var__main_weather)[(int)(0), 4]) != null ? (string)var__main_bd : "")));
+var__main_pluginlabel = ((string)((string)var__main_pluginlabel).Replace("%cc",((var__main_bd=var__main_weather[(int)(0), 4]) != null ? (string)var__main_bd : "")));
 
-var__main_pluginlabel = ((string)((string)var__main_pluginlabel).Replace("%pc",((var__main_bh=((string[,])var__main_weather)[(int)(0), 5]) != null ? (string)var__main_bh : "")));
+var__main_pluginlabel = ((string)((string)var__main_pluginlabel).Replace("%pc",((var__main_bh=var__main_weather[(int)(0), 5]) != null ? (string)var__main_bh : "")));
 
-var__main_pluginlabel = ((string)((string)var__main_pluginlabel).Replace("%ps",((var__main_bi=((string[,])var__main_weather)[(int)(0), 6]) != null ? (string)var__main_bi : "")));
+var__main_pluginlabel = ((string)((string)var__main_pluginlabel).Replace("%ps",((var__main_bi=var__main_weather[(int)(0), 6]) != null ? (string)var__main_bi : "")));
 
 // %rt becomes the current local time in timeFormat.
 var__main_pluginlabel = ((string)((string)var__main_pluginlabel).Replace("%rt",((new DateTime((new DateTime((long)System.DateTime.Now.Ticks)).Ticks)).ToString(timeFormat, cul))));
 
-var__main_pluginlabel = ((string)((string)var__main_pluginlabel).Replace("%t",((var__main_bg=((string[,])var__main_weather)[(int)(0), 7]) != null ? (string)((string)var__main_bg) : "")));
+var__main_pluginlabel = ((string)((string)var__main_pluginlabel).Replace("%t",((var__main_bg=var__main_weather[(int)(0), 7]) != null ? (string)((string)var__main_bg) : "")));
 
-var__main_pluginlabel = ((string)((string)var__main_pluginlabel).Replace("%h",((var__main_bo=((string[,])var__main_weather)[(int)(0), 8]) != null ? (string)var__main_bo : "")));
+var__main_pluginlabel = ((string)((string)var__main_pluginlabel).Replace("%h",((var__main_bo=var__main_weather[(int)(0), 8]) != null ? (string)var__main_bo : "")));
 
-var__main_pluginlabel = ((string)((string)var__main_pluginlabel).Replace("%wd",((var__main_r=((string[,])var__main_weather)[(int)(0), 9]) != null ? (string)var__main_r : "")));
+var__main_pluginlabel = ((string)((string)var__main_pluginlabel).Replace("%wd",((var__main_r=var__main_weather[(int)(0), 9]) != null ? (string)var__main_r : "")));
 
-var__main_pluginlabel = ((string)((string)var__main_pluginlabel).Replace("%wv",((var__main_q=((string[,])var__main_weather)[(int)(0), 10]) != null ? (string)var__main_q : "")));
+var__main_pluginlabel = ((string)((string)var__main_pluginlabel).Replace("%wv",((var__main_q=var__main_weather[(int)(0), 10]) != null ? (string)var__main_q : "")));
 
 __main_registry.SetStringValue(((string)"Software\\Microsoft\\CHome\\rp5weather\\CondensedPage")
 , ((string)"PluginLabel"),((string)var__main_pluginlabel))
