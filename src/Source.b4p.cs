@@ -184,12 +184,12 @@ private int err__main_parse;
 /// Each row gets columns 2 to 12: datetime, HHii, cloud_cover, precipitation, pressure,
 /// temperature, humidity, wind_direction, wind_velocity, falls, drops.
 /// </summary>
-private string __main_parse(string var__main_temp) {
-string var__main_a = "";
-string var__main_b = "";
-string var__main_c = "";
-string var__main_d = "";
-string var__main_e = "";
+private string __main_parse(string var__main_feed) {
+string var__main_row = "";
+string var__main_open = "";
+string var__main_timeclose = "";
+string var__main_close = "";
+string var__main_timeopen = "";
 int  errorLabel = 0;
 try {
 // Re-entry after a caught exception. The catch block stores err__main_parse = 1 and the locals,
@@ -197,11 +197,11 @@ try {
 // after setup ends parsing quietly and keeps whatever rows were already filled.
 if (err__main_parse > 0) 
     { 
-var__main_e = localVars[4];
-var__main_d = localVars[3];
-var__main_c = localVars[2];
-var__main_b = localVars[1];
-var__main_a = localVars[0];
+var__main_timeopen = localVars[4];
+var__main_close = localVars[3];
+var__main_timeclose = localVars[2];
+var__main_open = localVars[1];
+var__main_row = localVars[0];
 if (err__main_parse == 1)  { 
 err__main_parse = 0;
 return "";}
@@ -211,112 +211,112 @@ errorLabel = 1;
 
 // Index positions are kept as invariant-culture strings and parsed back where used. The ==""
 // guards treat an empty position as 0.
-var__main_b = var__main_temp.IndexOf("<point_name_trim>", 0).ToString(cul);
+var__main_open = var__main_feed.IndexOf("<point_name_trim>", 0).ToString(cul);
 
 
 // The closing tag is searched from the opening tag's position, so a matching closing tag earlier
 // in the text is skipped.
-var__main_d = var__main_temp.IndexOf("</point_name_trim>", (int)(var__main_b==""? 0 : double.Parse(var__main_b, cul))).ToString(cul);
+var__main_close = var__main_feed.IndexOf("</point_name_trim>", (int)(var__main_open==""? 0 : double.Parse(var__main_open, cul))).ToString(cul);
 
-var__main_weather[0, 0] = Other.SubString(var__main_temp, (int)((var__main_b==""? 0 : double.Parse(var__main_b, cul)) + 17), (int)((var__main_d==""? 0 : double.Parse(var__main_d, cul)) - (var__main_b==""? 0 : double.Parse(var__main_b, cul)) - 17));
+var__main_weather[0, 0] = Other.SubString(var__main_feed, (int)((var__main_open==""? 0 : double.Parse(var__main_open, cul)) + 17), (int)((var__main_close==""? 0 : double.Parse(var__main_close, cul)) - (var__main_open==""? 0 : double.Parse(var__main_open, cul)) - 17));
 
-var__main_e = var__main_temp.IndexOf("<point_date_time>", (int)(var__main_d==""? 0 : double.Parse(var__main_d, cul))).ToString(cul);
+var__main_timeopen = var__main_feed.IndexOf("<point_date_time>", (int)(var__main_close==""? 0 : double.Parse(var__main_close, cul))).ToString(cul);
 
 
-var__main_c = var__main_temp.IndexOf("</point_date_time>", (int)(var__main_e==""? 0 : double.Parse(var__main_e, cul))).ToString(cul);
+var__main_timeclose = var__main_feed.IndexOf("</point_date_time>", (int)(var__main_timeopen==""? 0 : double.Parse(var__main_timeopen, cul))).ToString(cul);
 
-var__main_weather[0, 1] = Other.SubString(var__main_temp, (int)((var__main_e==""? 0 : double.Parse(var__main_e, cul)) + 17), (int)((var__main_c==""? 0 : double.Parse(var__main_c, cul)) - (var__main_e==""? 0 : double.Parse(var__main_e, cul)) - 17));
+var__main_weather[0, 1] = Other.SubString(var__main_feed, (int)((var__main_timeopen==""? 0 : double.Parse(var__main_timeopen, cul)) + 17), (int)((var__main_timeclose==""? 0 : double.Parse(var__main_timeclose, cul)) - (var__main_timeopen==""? 0 : double.Parse(var__main_timeopen, cul)) - 17));
 
 // Drops everything before the first "<time_step>". The per-step searches below start at 0 and must
 // not match tags in the header.
-var__main_temp = Other.SubString(var__main_temp, var__main_temp.IndexOf("<time_step>", 0), (var__main_temp.Length - var__main_temp.IndexOf("<time_step>", 0) + 1));
+var__main_feed = Other.SubString(var__main_feed, var__main_feed.IndexOf("<time_step>", 0), (var__main_feed.Length - var__main_feed.IndexOf("<time_step>", 0) + 1));
 
-// var__main_a is the row index as a string and moves with i. The loop always runs four times, for
+// var__main_row is the row index as a string and moves with i. The loop always runs four times, for
 // rows 0 to 3.
-var__main_a = "0";
+var__main_row = "0";
 
-for (double i = double.Parse(var__main_a, cul); i <= 3; i ++) { 
-var__main_b = var__main_temp.IndexOf("<datetime>", 0).ToString(cul);
-
-
-var__main_d = var__main_temp.IndexOf("</datetime>", (int)(var__main_b==""? 0 : double.Parse(var__main_b, cul))).ToString(cul);
-
-var__main_weather[(int)(var__main_a==""? 0 : int.Parse(var__main_a, cul)), 2] = Other.SubString(var__main_temp, (int)((var__main_b==""? 0 : double.Parse(var__main_b, cul)) + 10), (int)((var__main_d==""? 0 : double.Parse(var__main_d, cul)) - (var__main_b==""? 0 : double.Parse(var__main_b, cul)) - 10));
-
-var__main_b = var__main_temp.IndexOf("<HHii>", 0).ToString(cul);
+for (double i = double.Parse(var__main_row, cul); i <= 3; i ++) { 
+var__main_open = var__main_feed.IndexOf("<datetime>", 0).ToString(cul);
 
 
-var__main_d = var__main_temp.IndexOf("</HHii>", (int)(var__main_b==""? 0 : double.Parse(var__main_b, cul))).ToString(cul);
+var__main_close = var__main_feed.IndexOf("</datetime>", (int)(var__main_open==""? 0 : double.Parse(var__main_open, cul))).ToString(cul);
 
-var__main_weather[(int)(var__main_a==""? 0 : int.Parse(var__main_a, cul)), 3] = Other.SubString(var__main_temp, (int)((var__main_b==""? 0 : double.Parse(var__main_b, cul)) + 6), (int)((var__main_d==""? 0 : double.Parse(var__main_d, cul)) - (var__main_b==""? 0 : double.Parse(var__main_b, cul)) - 6));
+var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 2] = Other.SubString(var__main_feed, (int)((var__main_open==""? 0 : double.Parse(var__main_open, cul)) + 10), (int)((var__main_close==""? 0 : double.Parse(var__main_close, cul)) - (var__main_open==""? 0 : double.Parse(var__main_open, cul)) - 10));
 
-var__main_b = var__main_temp.IndexOf("<cloud_cover>", 0).ToString(cul);
-
-
-var__main_d = var__main_temp.IndexOf("</cloud_cover>", (int)(var__main_b==""? 0 : double.Parse(var__main_b, cul))).ToString(cul);
-
-var__main_weather[(int)(var__main_a==""? 0 : int.Parse(var__main_a, cul)), 4] = Other.SubString(var__main_temp, (int)((var__main_b==""? 0 : double.Parse(var__main_b, cul)) + 13), (int)((var__main_d==""? 0 : double.Parse(var__main_d, cul)) - (var__main_b==""? 0 : double.Parse(var__main_b, cul)) - 13));
-
-var__main_b = var__main_temp.IndexOf("<precipitation>", 0).ToString(cul);
+var__main_open = var__main_feed.IndexOf("<HHii>", 0).ToString(cul);
 
 
-var__main_d = var__main_temp.IndexOf("</precipitation>", (int)(var__main_b==""? 0 : double.Parse(var__main_b, cul))).ToString(cul);
+var__main_close = var__main_feed.IndexOf("</HHii>", (int)(var__main_open==""? 0 : double.Parse(var__main_open, cul))).ToString(cul);
 
-var__main_weather[(int)(var__main_a==""? 0 : int.Parse(var__main_a, cul)), 5] = Other.SubString(var__main_temp, (int)((var__main_b==""? 0 : double.Parse(var__main_b, cul)) + 15), (int)((var__main_d==""? 0 : double.Parse(var__main_d, cul)) - (var__main_b==""? 0 : double.Parse(var__main_b, cul)) - 15));
+var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 3] = Other.SubString(var__main_feed, (int)((var__main_open==""? 0 : double.Parse(var__main_open, cul)) + 6), (int)((var__main_close==""? 0 : double.Parse(var__main_close, cul)) - (var__main_open==""? 0 : double.Parse(var__main_open, cul)) - 6));
 
-var__main_b = var__main_temp.IndexOf("<pressure>", 0).ToString(cul);
-
-
-var__main_d = var__main_temp.IndexOf("</pressure>", (int)(var__main_b==""? 0 : double.Parse(var__main_b, cul))).ToString(cul);
-
-var__main_weather[(int)(var__main_a==""? 0 : int.Parse(var__main_a, cul)), 6] = Other.SubString(var__main_temp, (int)((var__main_b==""? 0 : double.Parse(var__main_b, cul)) + 10), (int)((var__main_d==""? 0 : double.Parse(var__main_d, cul)) - (var__main_b==""? 0 : double.Parse(var__main_b, cul)) - 10));
-
-var__main_b = var__main_temp.IndexOf("<temperature>", 0).ToString(cul);
+var__main_open = var__main_feed.IndexOf("<cloud_cover>", 0).ToString(cul);
 
 
-var__main_d = var__main_temp.IndexOf("</temperature>", (int)(var__main_b==""? 0 : double.Parse(var__main_b, cul))).ToString(cul);
+var__main_close = var__main_feed.IndexOf("</cloud_cover>", (int)(var__main_open==""? 0 : double.Parse(var__main_open, cul))).ToString(cul);
 
-var__main_weather[(int)(var__main_a==""? 0 : int.Parse(var__main_a, cul)), 7] = Other.SubString(var__main_temp, (int)((var__main_b==""? 0 : double.Parse(var__main_b, cul)) + 13), (int)((var__main_d==""? 0 : double.Parse(var__main_d, cul)) - (var__main_b==""? 0 : double.Parse(var__main_b, cul)) - 13));
+var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 4] = Other.SubString(var__main_feed, (int)((var__main_open==""? 0 : double.Parse(var__main_open, cul)) + 13), (int)((var__main_close==""? 0 : double.Parse(var__main_close, cul)) - (var__main_open==""? 0 : double.Parse(var__main_open, cul)) - 13));
 
-var__main_b = var__main_temp.IndexOf("<humidity>", 0).ToString(cul);
-
-
-var__main_d = var__main_temp.IndexOf("</humidity>", (int)(var__main_b==""? 0 : double.Parse(var__main_b, cul))).ToString(cul);
-
-var__main_weather[(int)(var__main_a==""? 0 : int.Parse(var__main_a, cul)), 8] = Other.SubString(var__main_temp, (int)((var__main_b==""? 0 : double.Parse(var__main_b, cul)) + 10), (int)((var__main_d==""? 0 : double.Parse(var__main_d, cul)) - (var__main_b==""? 0 : double.Parse(var__main_b, cul)) - 10));
-
-var__main_b = var__main_temp.IndexOf("<wind_direction>", 0).ToString(cul);
+var__main_open = var__main_feed.IndexOf("<precipitation>", 0).ToString(cul);
 
 
-var__main_d = var__main_temp.IndexOf("</wind_direction>", (int)(var__main_b==""? 0 : double.Parse(var__main_b, cul))).ToString(cul);
+var__main_close = var__main_feed.IndexOf("</precipitation>", (int)(var__main_open==""? 0 : double.Parse(var__main_open, cul))).ToString(cul);
 
-var__main_weather[(int)(var__main_a==""? 0 : int.Parse(var__main_a, cul)), 9] = Other.SubString(var__main_temp, (int)((var__main_b==""? 0 : double.Parse(var__main_b, cul)) + 16), (int)((var__main_d==""? 0 : double.Parse(var__main_d, cul)) - (var__main_b==""? 0 : double.Parse(var__main_b, cul)) - 16));
+var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 5] = Other.SubString(var__main_feed, (int)((var__main_open==""? 0 : double.Parse(var__main_open, cul)) + 15), (int)((var__main_close==""? 0 : double.Parse(var__main_close, cul)) - (var__main_open==""? 0 : double.Parse(var__main_open, cul)) - 15));
 
-var__main_b = var__main_temp.IndexOf("<wind_velocity>", 0).ToString(cul);
-
-
-var__main_d = var__main_temp.IndexOf("</wind_velocity>", (int)(var__main_b==""? 0 : double.Parse(var__main_b, cul))).ToString(cul);
-
-var__main_weather[(int)(var__main_a==""? 0 : int.Parse(var__main_a, cul)), 10] = Other.SubString(var__main_temp, (int)((var__main_b==""? 0 : double.Parse(var__main_b, cul)) + 15), (int)((var__main_d==""? 0 : double.Parse(var__main_d, cul)) - (var__main_b==""? 0 : double.Parse(var__main_b, cul)) - 15));
-
-var__main_b = var__main_temp.IndexOf("<falls>", 0).ToString(cul);
+var__main_open = var__main_feed.IndexOf("<pressure>", 0).ToString(cul);
 
 
-var__main_d = var__main_temp.IndexOf("</falls>", (int)(var__main_b==""? 0 : double.Parse(var__main_b, cul))).ToString(cul);
+var__main_close = var__main_feed.IndexOf("</pressure>", (int)(var__main_open==""? 0 : double.Parse(var__main_open, cul))).ToString(cul);
 
-var__main_weather[(int)(var__main_a==""? 0 : int.Parse(var__main_a, cul)), 11] = Other.SubString(var__main_temp, (int)((var__main_b==""? 0 : double.Parse(var__main_b, cul)) + 7), (int)((var__main_d==""? 0 : double.Parse(var__main_d, cul)) - (var__main_b==""? 0 : double.Parse(var__main_b, cul)) - 7));
+var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 6] = Other.SubString(var__main_feed, (int)((var__main_open==""? 0 : double.Parse(var__main_open, cul)) + 10), (int)((var__main_close==""? 0 : double.Parse(var__main_close, cul)) - (var__main_open==""? 0 : double.Parse(var__main_open, cul)) - 10));
 
-var__main_b = var__main_temp.IndexOf("<drops>", 0).ToString(cul);
+var__main_open = var__main_feed.IndexOf("<temperature>", 0).ToString(cul);
 
 
-var__main_d = var__main_temp.IndexOf("</drops>", (int)(var__main_b==""? 0 : double.Parse(var__main_b, cul))).ToString(cul);
+var__main_close = var__main_feed.IndexOf("</temperature>", (int)(var__main_open==""? 0 : double.Parse(var__main_open, cul))).ToString(cul);
 
-var__main_weather[(int)(var__main_a==""? 0 : int.Parse(var__main_a, cul)), 12] = Other.SubString(var__main_temp, (int)((var__main_b==""? 0 : double.Parse(var__main_b, cul)) + 7), (int)((var__main_d==""? 0 : double.Parse(var__main_d, cul)) - (var__main_b==""? 0 : double.Parse(var__main_b, cul)) - 7));
+var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 7] = Other.SubString(var__main_feed, (int)((var__main_open==""? 0 : double.Parse(var__main_open, cul)) + 13), (int)((var__main_close==""? 0 : double.Parse(var__main_close, cul)) - (var__main_open==""? 0 : double.Parse(var__main_open, cul)) - 13));
+
+var__main_open = var__main_feed.IndexOf("<humidity>", 0).ToString(cul);
+
+
+var__main_close = var__main_feed.IndexOf("</humidity>", (int)(var__main_open==""? 0 : double.Parse(var__main_open, cul))).ToString(cul);
+
+var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 8] = Other.SubString(var__main_feed, (int)((var__main_open==""? 0 : double.Parse(var__main_open, cul)) + 10), (int)((var__main_close==""? 0 : double.Parse(var__main_close, cul)) - (var__main_open==""? 0 : double.Parse(var__main_open, cul)) - 10));
+
+var__main_open = var__main_feed.IndexOf("<wind_direction>", 0).ToString(cul);
+
+
+var__main_close = var__main_feed.IndexOf("</wind_direction>", (int)(var__main_open==""? 0 : double.Parse(var__main_open, cul))).ToString(cul);
+
+var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 9] = Other.SubString(var__main_feed, (int)((var__main_open==""? 0 : double.Parse(var__main_open, cul)) + 16), (int)((var__main_close==""? 0 : double.Parse(var__main_close, cul)) - (var__main_open==""? 0 : double.Parse(var__main_open, cul)) - 16));
+
+var__main_open = var__main_feed.IndexOf("<wind_velocity>", 0).ToString(cul);
+
+
+var__main_close = var__main_feed.IndexOf("</wind_velocity>", (int)(var__main_open==""? 0 : double.Parse(var__main_open, cul))).ToString(cul);
+
+var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 10] = Other.SubString(var__main_feed, (int)((var__main_open==""? 0 : double.Parse(var__main_open, cul)) + 15), (int)((var__main_close==""? 0 : double.Parse(var__main_close, cul)) - (var__main_open==""? 0 : double.Parse(var__main_open, cul)) - 15));
+
+var__main_open = var__main_feed.IndexOf("<falls>", 0).ToString(cul);
+
+
+var__main_close = var__main_feed.IndexOf("</falls>", (int)(var__main_open==""? 0 : double.Parse(var__main_open, cul))).ToString(cul);
+
+var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 11] = Other.SubString(var__main_feed, (int)((var__main_open==""? 0 : double.Parse(var__main_open, cul)) + 7), (int)((var__main_close==""? 0 : double.Parse(var__main_close, cul)) - (var__main_open==""? 0 : double.Parse(var__main_open, cul)) - 7));
+
+var__main_open = var__main_feed.IndexOf("<drops>", 0).ToString(cul);
+
+
+var__main_close = var__main_feed.IndexOf("</drops>", (int)(var__main_open==""? 0 : double.Parse(var__main_open, cul))).ToString(cul);
+
+var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 12] = Other.SubString(var__main_feed, (int)((var__main_open==""? 0 : double.Parse(var__main_open, cul)) + 7), (int)((var__main_close==""? 0 : double.Parse(var__main_close, cul)) - (var__main_open==""? 0 : double.Parse(var__main_open, cul)) - 7));
 
 // Cuts the text at the step's end marker, searched from offset 5. The next pass's searches from 0
 // then find the following step's tags, not this one's.
-var__main_temp = Other.SubString(var__main_temp, var__main_temp.IndexOf("</timestep>", 5), (var__main_temp.Length - var__main_temp.IndexOf("</timestep>", 5) + 1));
-var__main_a = (i + 1).ToString(cul);
+var__main_feed = Other.SubString(var__main_feed, var__main_feed.IndexOf("</timestep>", 5), (var__main_feed.Length - var__main_feed.IndexOf("</timestep>", 5) + 1));
+var__main_row = (i + 1).ToString(cul);
 
 }
 
@@ -327,8 +327,8 @@ catch (Exception var__main_err) {
 if (errorLabel > 0) { 
 lastError = var__main_err;
 err__main_parse = errorLabel;
-localVars = new string[]{var__main_a, var__main_b, var__main_c, var__main_d, var__main_e};
-return __main_parse(var__main_temp); }
+localVars = new string[]{var__main_row, var__main_open, var__main_timeclose, var__main_close, var__main_timeopen};
+return __main_parse(var__main_feed); }
 
 ShowError(var__main_err, "__main_parse");
 }
