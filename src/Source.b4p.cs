@@ -495,198 +495,143 @@ return "";
 /// from row 0 and finally sets Updated = 1.
 /// </summary>
 private string __main_save() {
-string var__main_a = "";
-string var__main_b = "";
-string var__main_e = "";
-string var__main_g = "";
-string var__main_l = "";
-string var__main_m = "";
-string var__main_o = "";
-string var__main_p = "";
-string var__main_q = "";
-string var__main_r = "";
-string var__main_t = "";
-string var__main_u = "";
-string var__main_v = "";
-string var__main_w = "";
-string var__main_x = "";
-string var__main_y = "";
-string var__main_z = "";
-string var__main_aa = "";
-string var__main_ab = "";
-string var__main_ad = "";
-string var__main_af = "";
-string var__main_ag = "";
-string var__main_ah = "";
-string var__main_ai = "";
-string var__main_aj = "";
-string var__main_ak = "";
-string var__main_al = "";
-string var__main_am = "";
-string var__main_an = "";
-string var__main_ao = "";
-string var__main_ap = "";
-string var__main_aq = "";
-string var__main_ar = "";
-string var__main_av = "";
-string var__main_aw = "";
-string var__main_ax = "";
-string var__main_ay = "";
-string var__main_az = "";
-string var__main_ba = "";
-string var__main_bb = "";
-string var__main_bc = "";
-string var__main_bd = "";
-string var__main_be = "";
-string var__main_bf = "";
-string var__main_bg = "";
-string var__main_bh = "";
-string var__main_bi = "";
-string var__main_bl = "";
-string var__main_bm = "";
-string var__main_bn = "";
-string var__main_bo = "";
-string var__main_bp = "";
-string var__main_bq = "";
-string var__main_br = "";
-string var__main_bs = "";
-string var__main_bt = "";
-string var__main_bu = "";
-string var__main_by = "";
-string var__main_ca = "";
+string var__main_daynight = "";
+string var__main_hhii = "";
+string var__main_cloud = "";
+string var__main_cloudtext = "";
+string var__main_temperature = "";
+string var__main_sign = "";
+string var__main_falls = "";
+string var__main_month = "";
+string var__main_drops = "";
+string var__main_dd = "";
+string var__main_fallstext = "";
+string var__main_daypart = "";
+string var__main_weekday = "";
+string var__main_windspeed = "";
+string var__main_winddirection = "";
+string var__main_datetime = "";
+string var__main_fallsicon = "";
+string var__main_day = "";
+string var__main_ticks = "";
+string var__main_row = "";
+string var__main_cloudicon = "";
+string var__main_dayname = "";
 try {
-// var__main_bt is the row index as a string. Page numbers are that index plus 1.
-var__main_bt = "0";
+// var__main_row is the row index as a string. Page numbers are that index plus 1.
+var__main_row = "0";
 
-for (double i = double.Parse(var__main_bt, cul); i <= 3; i ++) { 
+for (double i = double.Parse(var__main_row, cul); i <= 3; i ++) { 
 
-var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 3];
-var__main_u = var__main_aw;
+var__main_hhii = var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 3];
 // The first two characters of HHii are read as the hour. Hours below 10 count as night ("n"),
 // others as day ("d"). This throws when HHii is missing or not numeric.
-if (double.Parse(Other.SubString(((string)(var__main_u==null ? "" : ((string)var__main_u))), 0, 2), cul) < 10) { 
-var__main_a = "n";}
+if (double.Parse(Other.SubString((var__main_hhii==null ? "" : var__main_hhii), 0, 2), cul) < 10) { 
+var__main_daynight = "n";}
 else { 
-var__main_a = "d";
+var__main_daynight = "d";
 }
 
-var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 4];
+var__main_cloud = var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 4];
 // Cloud cover buckets for the first icon: below 25 gives 1, 25 to 49 gives 2, 50 to 74 gives 3,
 // and 75 or more gives 4. An empty value counts as 0.
-if ((var__main_aw==null || var__main_aw==""? 0 : double.Parse(var__main_aw, cul)) < 25) {
-var__main_bu = "1";}
+if ((var__main_cloud==null || var__main_cloud==""? 0 : double.Parse(var__main_cloud, cul)) < 25) {
+var__main_cloudicon = "1";}
 else { 
 
-var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 4];
-var__main_ba = var__main_aw;
-if ((var__main_ba==null || var__main_ba==""? 0 : double.Parse(var__main_ba, cul)) >= 25 && (var__main_ba==null || var__main_ba==""? 0 : double.Parse(var__main_ba, cul)) < 50) {
-var__main_bu = "2";}
+var__main_cloud = var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 4];
+if ((var__main_cloud==null || var__main_cloud==""? 0 : double.Parse(var__main_cloud, cul)) >= 25 && (var__main_cloud==null || var__main_cloud==""? 0 : double.Parse(var__main_cloud, cul)) < 50) {
+var__main_cloudicon = "2";}
 else { 
 
-var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 4];
-var__main_be = var__main_aw;
-if ((var__main_be==null || var__main_be==""? 0 : double.Parse(var__main_be, cul)) >= 50 && (var__main_be==null || var__main_be==""? 0 : double.Parse(var__main_be, cul)) < 75) {
-var__main_bu = "3";}
+var__main_cloud = var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 4];
+if ((var__main_cloud==null || var__main_cloud==""? 0 : double.Parse(var__main_cloud, cul)) >= 50 && (var__main_cloud==null || var__main_cloud==""? 0 : double.Parse(var__main_cloud, cul)) < 75) {
+var__main_cloudicon = "3";}
 else { 
 
-var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 4];
-var__main_y = var__main_aw;
-if ((var__main_y==null || var__main_y==""? 0 : double.Parse(var__main_y, cul)) >= 75) {
-var__main_bu = "4";}
+var__main_cloud = var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 4];
+if ((var__main_cloud==null || var__main_cloud==""? 0 : double.Parse(var__main_cloud, cul)) >= 75) {
+var__main_cloudicon = "4";}
 }
 }
 }
 
 // The first icon file name is bucket then day/night letter. Example: cloud 60 at hour 14 gives
 // "3d.png" in the skin folder.
-__main_registry.SetStringValue(((string)("Software\\Microsoft\\CHome\\rp5weather\\Page"+(((var__main_bt==""? 0 : double.Parse(var__main_bt, cul)))+1).ToString(cul)))
-, "img1",((string)var__main_skinname+"\\"+var__main_bu+var__main_a+".png"));
+__main_registry.SetStringValue("Software\\Microsoft\\CHome\\rp5weather\\Page"+((var__main_row==""? 0 : double.Parse(var__main_row, cul))+1).ToString(cul)
+, "img1",((string)var__main_skinname+"\\"+var__main_cloudicon+var__main_daynight+".png"));
 
 
-var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 11];
-var__main_v = var__main_aw;
+var__main_falls = var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 11];
 // LCompareEqual also counts an empty falls value as "0", so missing falls data gives "clear".
-if (LCompareEqual(((string)(var__main_v==null ? "" : ((string)var__main_v))), "0"))
-var__main_bf = "clear";
+if (LCompareEqual((var__main_falls==null ? "" : var__main_falls), "0"))
+var__main_fallsicon = "clear";
 else {
 
-var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 11];
-var__main_t = var__main_aw;
+var__main_falls = var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 11];
 // The falls code picks the icon family: 1 "d", 2 "ds", 3 "s". Drops then pick the strength: at
 // most 2 gives 1, 3 to 5 gives 2, more than 5 gives 3.
-if (LCompareEqual(((string)(var__main_t==null ? "" : ((string)var__main_t))), "1")) {
+if (LCompareEqual((var__main_falls==null ? "" : var__main_falls), "1")) {
 
-var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 12];
-var__main_ab = var__main_aw;
-if ((var__main_ab==null || var__main_ab==""? 0 : double.Parse(var__main_ab, cul)) <= 2)
-var__main_bf = "d1";
+var__main_drops = var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 12];
+if ((var__main_drops==null || var__main_drops==""? 0 : double.Parse(var__main_drops, cul)) <= 2)
+var__main_fallsicon = "d1";
 else {
 
-var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 12];
-var__main_bn = var__main_aw;
-if ((var__main_bn==null || var__main_bn==""? 0 : double.Parse(var__main_bn, cul)) >= 3 && (var__main_bn==null || var__main_bn==""? 0 : double.Parse(var__main_bn, cul)) <= 5)
-var__main_bf = "d2";
+var__main_drops = var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 12];
+if ((var__main_drops==null || var__main_drops==""? 0 : double.Parse(var__main_drops, cul)) >= 3 && (var__main_drops==null || var__main_drops==""? 0 : double.Parse(var__main_drops, cul)) <= 5)
+var__main_fallsicon = "d2";
 else {
 
-var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 12];
-var__main_bm = var__main_aw;
-if ((var__main_bm==null || var__main_bm==""? 0 : double.Parse(var__main_bm, cul)) > 5)
-var__main_bf = "d3";
+var__main_drops = var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 12];
+if ((var__main_drops==null || var__main_drops==""? 0 : double.Parse(var__main_drops, cul)) > 5)
+var__main_fallsicon = "d3";
 }
 }
 }
 else { 
 
-var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 11];
-var__main_bl = var__main_aw;
-if (LCompareEqual(((string)(var__main_bl==null ? "" : ((string)var__main_bl))), "2")) {
+var__main_falls = var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 11];
+if (LCompareEqual((var__main_falls==null ? "" : var__main_falls), "2")) {
 
-var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 12];
-var__main_aa = var__main_aw;
-if ((var__main_aa==null || var__main_aa==""? 0 : double.Parse(var__main_aa, cul)) <= 2)
-var__main_bf = "ds1";
+var__main_drops = var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 12];
+if ((var__main_drops==null || var__main_drops==""? 0 : double.Parse(var__main_drops, cul)) <= 2)
+var__main_fallsicon = "ds1";
 else {
 
-var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 12];
-var__main_bs = var__main_aw;
-if ((var__main_bs==null || var__main_bs==""? 0 : double.Parse(var__main_bs, cul)) >= 3 && (var__main_bs==null || var__main_bs==""? 0 : double.Parse(var__main_bs, cul)) <= 5)
-var__main_bf = "ds2";
+var__main_drops = var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 12];
+if ((var__main_drops==null || var__main_drops==""? 0 : double.Parse(var__main_drops, cul)) >= 3 && (var__main_drops==null || var__main_drops==""? 0 : double.Parse(var__main_drops, cul)) <= 5)
+var__main_fallsicon = "ds2";
 else {
 
-var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 12];
-var__main_al = var__main_aw;
-if ((var__main_al==null || var__main_al==""? 0 : double.Parse(var__main_al, cul)) > 5)
-var__main_bf = "ds3";
+var__main_drops = var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 12];
+if ((var__main_drops==null || var__main_drops==""? 0 : double.Parse(var__main_drops, cul)) > 5)
+var__main_fallsicon = "ds3";
 }
 }
 }
 else { 
 
-var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 11];
-var__main_ak = var__main_aw;
-if (LCompareEqual(((string)(var__main_ak==null ? "" : ((string)var__main_ak))), "3")) {
+var__main_falls = var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 11];
+if (LCompareEqual((var__main_falls==null ? "" : var__main_falls), "3")) {
 
-var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 12];
-var__main_ah = var__main_aw;
-if ((var__main_ah==null || var__main_ah==""? 0 : double.Parse(var__main_ah, cul)) <= 2)
-var__main_bf = "s1";
+var__main_drops = var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 12];
+if ((var__main_drops==null || var__main_drops==""? 0 : double.Parse(var__main_drops, cul)) <= 2)
+var__main_fallsicon = "s1";
 else {
 
-var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 12];
-var__main_ag = var__main_aw;
-if ((var__main_ag==null || var__main_ag==""? 0 : double.Parse(var__main_ag, cul)) >= 3 && (var__main_ag==null || var__main_ag==""? 0 : double.Parse(var__main_ag, cul)) <= 5) {
+var__main_drops = var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 12];
+if ((var__main_drops==null || var__main_drops==""? 0 : double.Parse(var__main_drops, cul)) >= 3 && (var__main_drops==null || var__main_drops==""? 0 : double.Parse(var__main_drops, cul)) <= 5) {
 
-var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 12];
-var__main_ai = var__main_aw;
-if ((var__main_ai==null || var__main_ai==""? 0 : double.Parse(var__main_ai, cul)) <= 5)
-var__main_bf = "s2";
+var__main_drops = var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 12];
+if ((var__main_drops==null || var__main_drops==""? 0 : double.Parse(var__main_drops, cul)) <= 5)
+var__main_fallsicon = "s2";
 }
 else {
 
-var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 12];
-var__main_aq = var__main_aw;
-if ((var__main_aq==null || var__main_aq==""? 0 : double.Parse(var__main_aq, cul)) > 5)
-var__main_bf = "s3";
+var__main_drops = var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 12];
+if ((var__main_drops==null || var__main_drops==""? 0 : double.Parse(var__main_drops, cul)) > 5)
+var__main_fallsicon = "s3";
 }
 }
 }
@@ -694,158 +639,144 @@ var__main_bf = "s3";
 }
 }
 
-__main_registry.SetStringValue(((string)("Software\\Microsoft\\CHome\\rp5weather\\Page"+(((var__main_bt==""? 0 : double.Parse(var__main_bt, cul)))+1).ToString(cul)))
-, "img2",((string)var__main_skinname+"\\"+var__main_bf+".png"));
+__main_registry.SetStringValue("Software\\Microsoft\\CHome\\rp5weather\\Page"+((var__main_row==""? 0 : double.Parse(var__main_row, cul))+1).ToString(cul)
+, "img2",((string)var__main_skinname+"\\"+var__main_fallsicon+".png"));
 
 
-var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 7];
-var__main_m = var__main_aw;
-var__main_o = "";
+var__main_temperature = var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 7];
+var__main_sign = "";
 // A "+" is added only when the value has no minus sign and is neither "0" nor empty. Example: "5"
 // becomes "+5 °C", "-3" stays "-3 °C", "0" stays "0 °C".
-if ((var__main_m==null ? "" : ((string)var__main_m)).IndexOf(("-"),0)==-1 
-&& LCompareEqual(((string)(var__main_m==null ? "" : ((string)var__main_m))), "0") == false)
-var__main_o = "+";
+if ((var__main_temperature==null ? "" : var__main_temperature).IndexOf(("-"),0)==-1 
+&& LCompareEqual((var__main_temperature==null ? "" : var__main_temperature), "0") == false)
+var__main_sign = "+";
 
-__main_registry.SetStringValue(((string)("Software\\Microsoft\\CHome\\rp5weather\\Page"+(((var__main_bt==""? 0 : double.Parse(var__main_bt, cul)))+1).ToString(cul)))
-, ((string)"temperature"),((string)var__main_o
-+(var__main_m==null ? "" : ((string)var__main_m))
+__main_registry.SetStringValue("Software\\Microsoft\\CHome\\rp5weather\\Page"+((var__main_row==""? 0 : double.Parse(var__main_row, cul))+1).ToString(cul)
+, ((string)"temperature"),((string)var__main_sign
++(var__main_temperature==null ? "" : var__main_temperature)
 +" "+(Convert.ToChar(176).ToString(cul))+"C"));
 
 
-var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 3];
-var__main_e = var__main_aw;
+var__main_hhii = var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 3];
 // The same hour rule as the first icon, here giving the Russian night or day prefix.
-if (double.Parse(Other.SubString(((string)(var__main_e==null ? "" : ((string)var__main_e))), 0, 2), cul) < 10)
-var__main_ao = "Ночь, ";
+if (double.Parse(Other.SubString((var__main_hhii==null ? "" : var__main_hhii), 0, 2), cul) < 10)
+var__main_daypart = "Ночь, ";
 else
-var__main_ao = "День, ";
+var__main_daypart = "День, ";
 // dateFormat is shared with the rest of the runtime and is rewritten three times in this loop.
 // Lowering the text and then restoring "M" turns "yyyy-m-dd" into "yyyy-M-dd".
 dateFormat = ("yyyy-m-dd").ToLower(cul).Replace("m","M");
 
-var__main_az = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 2];
-if (var__main_az == null)
-var__main_az = "";
-var__main_bb = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 2];
+var__main_datetime = var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 2];
+if (var__main_datetime == null)
+var__main_datetime = "";
 // Only the date before the first space is parsed. The result is kept as a tick count in a string,
 // and DateTime(ticks) is built from it below.
-var__main_br = (Other.DateTimeParse(Other.SubString(var__main_az, 0, ((string)(var__main_bb==null ? "" : ((string)var__main_bb))).IndexOf((" "),0)), dateFormat)).ToString(cul);
+var__main_ticks = (Other.DateTimeParse(Other.SubString(var__main_datetime, 0, var__main_datetime.IndexOf(" ",0)), dateFormat)).ToString(cul);
 
 dateFormat = ("dddd").ToLower(cul).Replace("m","M");
 
 // Weekday names come out in English because of the en-US culture. They are mapped to Russian
 // abbreviations next.
-var__main_by = new DateTime((long)(var__main_br==""? 0 : double.Parse(var__main_br, cul))).ToString(dateFormat, cul);
-if (var__main_by == "Monday")
-var__main_ar = "пн ";
-else if (var__main_by == "Tuesday")
-var__main_ar = "вт ";
-else if (var__main_by == "Wednesday")
-var__main_ar = "ср ";
-else if (var__main_by == "Thursday")
-var__main_ar = "чт ";
-else if (var__main_by == "Friday")
-var__main_ar = "пт ";
-else if (var__main_by == "Saturday")
-var__main_ar = "сб ";
-else if (var__main_by == "Sunday")
-var__main_ar = "вс ";
+var__main_dayname = new DateTime((long)(var__main_ticks==""? 0 : double.Parse(var__main_ticks, cul))).ToString(dateFormat, cul);
+if (var__main_dayname == "Monday")
+var__main_weekday = "пн ";
+else if (var__main_dayname == "Tuesday")
+var__main_weekday = "вт ";
+else if (var__main_dayname == "Wednesday")
+var__main_weekday = "ср ";
+else if (var__main_dayname == "Thursday")
+var__main_weekday = "чт ";
+else if (var__main_dayname == "Friday")
+var__main_weekday = "пт ";
+else if (var__main_dayname == "Saturday")
+var__main_weekday = "сб ";
+else if (var__main_dayname == "Sunday")
+var__main_weekday = "вс ";
 
 dateFormat = ("dd").ToLower(cul).Replace("m","M");
 
-var__main_af = new DateTime((long)(var__main_br==""? 0 : double.Parse(var__main_br, cul))).ToString(dateFormat, cul);
+var__main_dd = new DateTime((long)(var__main_ticks==""? 0 : double.Parse(var__main_ticks, cul))).ToString(dateFormat, cul);
 
 
 // Dividing by 10 and multiplying by 10 on a double gives the day back unchanged. So days below 10
 // drop their leading zero: "07" becomes "7".
-if ((var__main_af==""? 0 : double.Parse(var__main_af, cul))/10*10 < 10)
-var__main_bq = var__main_af[1].ToString(cul);
+if ((var__main_dd==""? 0 : double.Parse(var__main_dd, cul))/10*10 < 10)
+var__main_day = var__main_dd[1].ToString(cul);
 else 
-var__main_bq = var__main_af;
+var__main_day = var__main_dd;
 
-var__main_b = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 2];
 // The month is read from characters 5 and 6 of the datetime, with a "-" removed for one-digit
 // months. Example: "2012-3-05" gives "3-", then "3", which is index 2, " марта". The month names
 // carry a leading space, so the day and month are joined without one.
-var__main_bb = var__main_mounth[(int)(double.Parse(Other.SubString(((string)(var__main_b==null ? "" : ((string)var__main_b))), 5, 2).Replace("-",""), cul) - 1)];
+var__main_month = var__main_mounth[(int)(double.Parse(Other.SubString(var__main_datetime, 5, 2).Replace("-",""), cul) - 1)];
 
-var__main_z = (var__main_bb==null ? "" : var__main_bb);
-
-__main_registry.SetStringValue(((string)("Software\\Microsoft\\CHome\\rp5weather\\Page"+(((var__main_bt==""? 0 : double.Parse(var__main_bt, cul)))+1).ToString(cul)))
-, ((string)"datetime"),((string)var__main_ao+var__main_ar+var__main_bq+(var__main_z==null ? "" : ((string)var__main_z))));
+__main_registry.SetStringValue("Software\\Microsoft\\CHome\\rp5weather\\Page"+((var__main_row==""? 0 : double.Parse(var__main_row, cul))+1).ToString(cul)
+, ((string)"datetime"),((string)var__main_daypart+var__main_weekday+var__main_day+var__main_month));
 
 
-var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 11];
-var__main_an = var__main_aw;
+var__main_falls = var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 11];
 
-var__main_ca = (var__main_an==null ? "" : ((string)var__main_an));
-if (LCompareEqual(((string)var__main_ca), "0"))
-var__main_am = "Без осадков";
-else if (LCompareEqual(((string)var__main_ca), "1"))
-var__main_am = "Дождь";
-else if (LCompareEqual(((string)var__main_ca), "2"))
-var__main_am = "Дождь со снегом";
-else if (LCompareEqual(((string)var__main_ca), "3"))
-var__main_am = "Снег";
+if (LCompareEqual((var__main_falls==null ? "" : var__main_falls), "0"))
+var__main_fallstext = "Без осадков";
+else if (LCompareEqual((var__main_falls==null ? "" : var__main_falls), "1"))
+var__main_fallstext = "Дождь";
+else if (LCompareEqual((var__main_falls==null ? "" : var__main_falls), "2"))
+var__main_fallstext = "Дождь со снегом";
+else if (LCompareEqual((var__main_falls==null ? "" : var__main_falls), "3"))
+var__main_fallstext = "Снег";
 
-__main_registry.SetStringValue(((string)("Software\\Microsoft\\CHome\\rp5weather\\Page"+(((var__main_bt==""? 0 : double.Parse(var__main_bt, cul)))+1).ToString(cul)))
-, ((string)"falls"),((string)var__main_am));
+__main_registry.SetStringValue("Software\\Microsoft\\CHome\\rp5weather\\Page"+((var__main_row==""? 0 : double.Parse(var__main_row, cul))+1).ToString(cul)
+, ((string)"falls"),((string)var__main_fallstext));
 
 
-var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 4];
-var__main_g = var__main_aw;
+var__main_cloud = var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 4];
 // Cloud text bands: 0 to 9, 10 to 29, 30 to 49, 50 to 69, 70 to 89, and 90 or more. These differ
 // from the 25-step icon buckets above.
-if ((var__main_g==null || var__main_g==""? 0 : double.Parse(var__main_g, cul)) >= 0 && (var__main_g==null || var__main_g==""? 0 : double.Parse(var__main_g, cul)) < 10)
-var__main_l = "Ясно";
+if ((var__main_cloud==null || var__main_cloud==""? 0 : double.Parse(var__main_cloud, cul)) >= 0 && (var__main_cloud==null || var__main_cloud==""? 0 : double.Parse(var__main_cloud, cul)) < 10)
+var__main_cloudtext = "Ясно";
 else {
 
-var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 4];
-var__main_x = var__main_aw;
-if ((var__main_x==null || var__main_x==""? 0 : double.Parse(var__main_x, cul)) >= 10 && (var__main_x==null || var__main_x==""? 0 : double.Parse(var__main_x, cul)) < 30) {
-var__main_l = "Небольшая облачность";}
+var__main_cloud = var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 4];
+if ((var__main_cloud==null || var__main_cloud==""? 0 : double.Parse(var__main_cloud, cul)) >= 10 && (var__main_cloud==null || var__main_cloud==""? 0 : double.Parse(var__main_cloud, cul)) < 30) {
+var__main_cloudtext = "Небольшая облачность";}
 else { 
 
-var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 4];
-var__main_w = var__main_aw;
-if ((var__main_w==null || var__main_w==""? 0 : double.Parse(var__main_w, cul)) >= 30 && (var__main_w==null || var__main_w==""? 0 : double.Parse(var__main_w, cul)) < 50) {
-var__main_l = "Переменная облачность";}
+var__main_cloud = var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 4];
+if ((var__main_cloud==null || var__main_cloud==""? 0 : double.Parse(var__main_cloud, cul)) >= 30 && (var__main_cloud==null || var__main_cloud==""? 0 : double.Parse(var__main_cloud, cul)) < 50) {
+var__main_cloudtext = "Переменная облачность";}
 else { 
 
-var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 4];
-var__main_aj = var__main_aw;
-if ((var__main_aj==null || var__main_aj==""? 0 : double.Parse(var__main_aj, cul)) >= 50 && (var__main_aj==null || var__main_aj==""? 0 : double.Parse(var__main_aj, cul)) < 70) {
-var__main_l = "Облачно с прояснениями";}
+var__main_cloud = var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 4];
+if ((var__main_cloud==null || var__main_cloud==""? 0 : double.Parse(var__main_cloud, cul)) >= 50 && (var__main_cloud==null || var__main_cloud==""? 0 : double.Parse(var__main_cloud, cul)) < 70) {
+var__main_cloudtext = "Облачно с прояснениями";}
 else { 
 
-var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 4];
-var__main_ad = var__main_aw;
-if ((var__main_ad==null || var__main_ad==""? 0 : double.Parse(var__main_ad, cul)) >= 70 && (var__main_ad==null || var__main_ad==""? 0 : double.Parse(var__main_ad, cul)) < 90) {
-var__main_l = "Значительная облачность";}
+var__main_cloud = var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 4];
+if ((var__main_cloud==null || var__main_cloud==""? 0 : double.Parse(var__main_cloud, cul)) >= 70 && (var__main_cloud==null || var__main_cloud==""? 0 : double.Parse(var__main_cloud, cul)) < 90) {
+var__main_cloudtext = "Значительная облачность";}
 else { 
 
-var__main_aw = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 4];
-var__main_ay = var__main_aw;
-if ((var__main_ay==null || var__main_ay==""? 0 : double.Parse(var__main_ay, cul)) >= 90) {
-var__main_l = "Пасмурная погода";}
+var__main_cloud = var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 4];
+if ((var__main_cloud==null || var__main_cloud==""? 0 : double.Parse(var__main_cloud, cul)) >= 90) {
+var__main_cloudtext = "Пасмурная погода";}
 }
 }
 }
 }
 }
 
-__main_registry.SetStringValue(((string)("Software\\Microsoft\\CHome\\rp5weather\\Page"+(((var__main_bt==""? 0 : double.Parse(var__main_bt, cul)))+1).ToString(cul)))
-, ((string)"cloud_cover"),((string)var__main_l));
+__main_registry.SetStringValue("Software\\Microsoft\\CHome\\rp5weather\\Page"+((var__main_row==""? 0 : double.Parse(var__main_row, cul))+1).ToString(cul)
+, ((string)"cloud_cover"),((string)var__main_cloudtext));
 
 
-var__main_av = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 10];
-var__main_ax = var__main_weather[(int)(var__main_bt==""? 0 : int.Parse(var__main_bt, cul)), 9];
+var__main_windspeed = var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 10];
+var__main_winddirection = var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 9];
 // Wind is stored as speed in m/s followed by the raw direction text from the feed.
-__main_registry.SetStringValue(((string)("Software\\Microsoft\\CHome\\rp5weather\\Page"+(((var__main_bt==""? 0 : double.Parse(var__main_bt, cul)))+1).ToString(cul)))
-, ((string)"wind"),((string)"Ветер "+(var__main_av==null ? "" : var__main_av)+" м/с "+(var__main_ax==null ? "" : var__main_ax)));
+__main_registry.SetStringValue("Software\\Microsoft\\CHome\\rp5weather\\Page"+((var__main_row==""? 0 : double.Parse(var__main_row, cul))+1).ToString(cul)
+, ((string)"wind"),((string)"Ветер "+(var__main_windspeed==null ? "" : var__main_windspeed)+" м/с "+(var__main_winddirection==null ? "" : var__main_winddirection)));
 
-var__main_bt = (i + 1).ToString(cul);
+var__main_row = (i + 1).ToString(cul);
 
 }
 
@@ -853,26 +784,26 @@ var__main_bt = (i + 1).ToString(cul);
 
 // Placeholders in the label are filled from row 0 only. Replace is case-sensitive, so "%HH" and
 // "%h" do not touch each other.
-var__main_pluginlabel = ((string)((string)var__main_pluginlabel).Replace("%pn",((var__main_aw=var__main_weather[(int)(0), 0]) != null ? (string)var__main_aw : "")));
+var__main_pluginlabel = var__main_pluginlabel.Replace("%pn",var__main_weather[0, 0] ?? "");
 
-var__main_pluginlabel = ((string)((string)var__main_pluginlabel).Replace("%HH",((var__main_bc=var__main_weather[(int)(0), 3]) != null ? (string)var__main_bc : "")));
+var__main_pluginlabel = var__main_pluginlabel.Replace("%HH",var__main_weather[0, 3] ?? "");
 
-var__main_pluginlabel = ((string)((string)var__main_pluginlabel).Replace("%cc",((var__main_bd=var__main_weather[(int)(0), 4]) != null ? (string)var__main_bd : "")));
+var__main_pluginlabel = var__main_pluginlabel.Replace("%cc",var__main_weather[0, 4] ?? "");
 
-var__main_pluginlabel = ((string)((string)var__main_pluginlabel).Replace("%pc",((var__main_bh=var__main_weather[(int)(0), 5]) != null ? (string)var__main_bh : "")));
+var__main_pluginlabel = var__main_pluginlabel.Replace("%pc",var__main_weather[0, 5] ?? "");
 
-var__main_pluginlabel = ((string)((string)var__main_pluginlabel).Replace("%ps",((var__main_bi=var__main_weather[(int)(0), 6]) != null ? (string)var__main_bi : "")));
+var__main_pluginlabel = var__main_pluginlabel.Replace("%ps",var__main_weather[0, 6] ?? "");
 
 // %rt becomes the current local time in timeFormat.
-var__main_pluginlabel = ((string)((string)var__main_pluginlabel).Replace("%rt",((new DateTime((new DateTime((long)System.DateTime.Now.Ticks)).Ticks)).ToString(timeFormat, cul))));
+var__main_pluginlabel = var__main_pluginlabel.Replace("%rt",DateTime.Now.ToString(timeFormat, cul));
 
-var__main_pluginlabel = ((string)((string)var__main_pluginlabel).Replace("%t",((var__main_bg=var__main_weather[(int)(0), 7]) != null ? (string)((string)var__main_bg) : "")));
+var__main_pluginlabel = var__main_pluginlabel.Replace("%t",var__main_weather[0, 7] ?? "");
 
-var__main_pluginlabel = ((string)((string)var__main_pluginlabel).Replace("%h",((var__main_bo=var__main_weather[(int)(0), 8]) != null ? (string)var__main_bo : "")));
+var__main_pluginlabel = var__main_pluginlabel.Replace("%h",var__main_weather[0, 8] ?? "");
 
-var__main_pluginlabel = ((string)((string)var__main_pluginlabel).Replace("%wd",((var__main_r=var__main_weather[(int)(0), 9]) != null ? (string)var__main_r : "")));
+var__main_pluginlabel = var__main_pluginlabel.Replace("%wd",var__main_weather[0, 9] ?? "");
 
-var__main_pluginlabel = ((string)((string)var__main_pluginlabel).Replace("%wv",((var__main_q=var__main_weather[(int)(0), 10]) != null ? (string)var__main_q : "")));
+var__main_pluginlabel = var__main_pluginlabel.Replace("%wv",var__main_weather[0, 10] ?? "");
 
 __main_registry.SetStringValue(((string)"Software\\Microsoft\\CHome\\rp5weather\\CondensedPage")
 , ((string)"PluginLabel"),((string)var__main_pluginlabel))
