@@ -380,7 +380,7 @@ System.Windows.Forms.Cursor.Current = ("true".ToLower(cul)=="true" ? System.Wind
 // is bound to a new one, so stale objects do not keep a name.
 if (htControls[  "__main_request" ] != null) 
 CEnhancedObject.htShemotAzamim.Remove(htControls[  "__main_request" ]);
-__main_request = new HTTP.WebRequest(((string)var__main_url));
+__main_request = new HTTP.WebRequest(var__main_url);
 htControls[  "__main_request" ] = __main_request;
 CEnhancedObject.htShemotAzamim[  __main_request ] = "__main_request";
 
@@ -451,27 +451,27 @@ __main_registry.RootKey(2147483650);
 // Updated is cleared before anything else. __main_save sets it to 1 only after every page is
 // written, so a reader of Updated never sees a half-written set as finished. A failure here
 // happens before errorLabel is set and reaches ShowError.
-__main_registry.SetDWordValue(((string)"Software\\Microsoft\\CHome\\rp5weather"), ((string)"Updated"),((int)0));
+__main_registry.SetDWordValue("Software\\Microsoft\\CHome\\rp5weather", "Updated", 0);
 // From here on a failure, such as a missing value, takes the path that writes defaults.
 errorLabel = 1;
-var__main_skinname = ((__main_registry.GetString(((string)"Software\\Microsoft\\CHome\\rp5weather"), ((string)"SkinName"))));
+var__main_skinname = __main_registry.GetString("Software\\Microsoft\\CHome\\rp5weather", "SkinName");
 
-var__main_pluginlabel = ((__main_registry.GetString(((string)"Software\\Microsoft\\CHome\\rp5weather"), ((string)"PluginLabel"))));
+var__main_pluginlabel = __main_registry.GetString("Software\\Microsoft\\CHome\\rp5weather", "PluginLabel");
 
-var__main_url = ((__main_registry.GetString(((string)"Software\\Microsoft\\CHome\\rp5weather"), ((string)"url"))));
+var__main_url = __main_registry.GetString("Software\\Microsoft\\CHome\\rp5weather", "url");
 
 return "";
 }
 
 // Defaults: the skin folder next to the executable, a label of temperature and point name, and the
 // feed url. __main_load is then called again to read them back into the fields.
-__main_registry.CreateSubKey("", ((string)"Software\\Microsoft\\CHome\\rp5weather"));
+__main_registry.CreateSubKey("", "Software\\Microsoft\\CHome\\rp5weather");
 
-__main_registry.SetStringValue(((string)"Software\\Microsoft\\CHome\\rp5weather"), ((string)"SkinName"), ((string)b4pdir+"\\Default"));
+__main_registry.SetStringValue("Software\\Microsoft\\CHome\\rp5weather", "SkinName", b4pdir+"\\Default");
 
-__main_registry.SetStringValue(((string)"Software\\Microsoft\\CHome\\rp5weather"), ((string)"PluginLabel"), ((string)"%t ºC %pn"));
+__main_registry.SetStringValue("Software\\Microsoft\\CHome\\rp5weather", "PluginLabel", "%t ºC %pn");
 
-__main_registry.SetStringValue(((string)"Software\\Microsoft\\CHome\\rp5weather"), ((string)"url"), ((string)"http://rp5.ru/xml/6560/ru"));
+__main_registry.SetStringValue("Software\\Microsoft\\CHome\\rp5weather", "url", "http://rp5.ru/xml/6560/ru");
 
 // If this second read also fails, the catch block sets err__main_load again and re-enters, so the
 // defaults are written again before the next read.
@@ -559,7 +559,7 @@ var__main_cloudicon = "4";}
 // The first icon file name is bucket then day/night letter. Example: cloud 60 at hour 14 gives
 // "3d.png" in the skin folder.
 __main_registry.SetStringValue("Software\\Microsoft\\CHome\\rp5weather\\Page"+((var__main_row==""? 0 : double.Parse(var__main_row, cul))+1).ToString(cul)
-, "img1",((string)var__main_skinname+"\\"+var__main_cloudicon+var__main_daynight+".png"));
+, "img1", var__main_skinname+"\\"+var__main_cloudicon+var__main_daynight+".png");
 
 
 var__main_falls = var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 11];
@@ -640,21 +640,21 @@ var__main_fallsicon = "s3";
 }
 
 __main_registry.SetStringValue("Software\\Microsoft\\CHome\\rp5weather\\Page"+((var__main_row==""? 0 : double.Parse(var__main_row, cul))+1).ToString(cul)
-, "img2",((string)var__main_skinname+"\\"+var__main_fallsicon+".png"));
+, "img2", var__main_skinname+"\\"+var__main_fallsicon+".png");
 
 
 var__main_temperature = var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 7];
 var__main_sign = "";
 // A "+" is added only when the value has no minus sign and is neither "0" nor empty. Example: "5"
 // becomes "+5 °C", "-3" stays "-3 °C", "0" stays "0 °C".
-if ((var__main_temperature==null ? "" : var__main_temperature).IndexOf(("-"),0)==-1 
+if ((var__main_temperature==null ? "" : var__main_temperature).IndexOf("-",0)==-1 
 && LCompareEqual((var__main_temperature==null ? "" : var__main_temperature), "0") == false)
 var__main_sign = "+";
 
 __main_registry.SetStringValue("Software\\Microsoft\\CHome\\rp5weather\\Page"+((var__main_row==""? 0 : double.Parse(var__main_row, cul))+1).ToString(cul)
-, ((string)"temperature"),((string)var__main_sign
+, "temperature", var__main_sign
 +(var__main_temperature==null ? "" : var__main_temperature)
-+" "+(Convert.ToChar(176).ToString(cul))+"C"));
++" "+Convert.ToChar(176).ToString(cul)+"C");
 
 
 var__main_hhii = var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 3];
@@ -672,7 +672,7 @@ if (var__main_datetime == null)
 var__main_datetime = "";
 // Only the date before the first space is parsed. The result is kept as a tick count in a string,
 // and DateTime(ticks) is built from it below.
-var__main_ticks = (Other.DateTimeParse(Other.SubString(var__main_datetime, 0, var__main_datetime.IndexOf(" ",0)), dateFormat)).ToString(cul);
+var__main_ticks = Other.DateTimeParse(Other.SubString(var__main_datetime, 0, var__main_datetime.IndexOf(" ",0)), dateFormat).ToString(cul);
 
 dateFormat = ("dddd").ToLower(cul).Replace("m","M");
 
@@ -712,7 +712,7 @@ var__main_day = var__main_dd;
 var__main_month = var__main_mounth[(int)(double.Parse(Other.SubString(var__main_datetime, 5, 2).Replace("-",""), cul) - 1)];
 
 __main_registry.SetStringValue("Software\\Microsoft\\CHome\\rp5weather\\Page"+((var__main_row==""? 0 : double.Parse(var__main_row, cul))+1).ToString(cul)
-, ((string)"datetime"),((string)var__main_daypart+var__main_weekday+var__main_day+var__main_month));
+, "datetime", var__main_daypart+var__main_weekday+var__main_day+var__main_month);
 
 
 var__main_falls = var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 11];
@@ -727,7 +727,7 @@ else if (LCompareEqual((var__main_falls==null ? "" : var__main_falls), "3"))
 var__main_fallstext = "Снег";
 
 __main_registry.SetStringValue("Software\\Microsoft\\CHome\\rp5weather\\Page"+((var__main_row==""? 0 : double.Parse(var__main_row, cul))+1).ToString(cul)
-, ((string)"falls"),((string)var__main_fallstext));
+, "falls", var__main_fallstext);
 
 
 var__main_cloud = var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 4];
@@ -767,14 +767,14 @@ var__main_cloudtext = "Пасмурная погода";}
 }
 
 __main_registry.SetStringValue("Software\\Microsoft\\CHome\\rp5weather\\Page"+((var__main_row==""? 0 : double.Parse(var__main_row, cul))+1).ToString(cul)
-, ((string)"cloud_cover"),((string)var__main_cloudtext));
+, "cloud_cover", var__main_cloudtext);
 
 
 var__main_windspeed = var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 10];
 var__main_winddirection = var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 9];
 // Wind is stored as speed in m/s followed by the raw direction text from the feed.
 __main_registry.SetStringValue("Software\\Microsoft\\CHome\\rp5weather\\Page"+((var__main_row==""? 0 : double.Parse(var__main_row, cul))+1).ToString(cul)
-, ((string)"wind"),((string)"Ветер "+(var__main_windspeed==null ? "" : var__main_windspeed)+" м/с "+(var__main_winddirection==null ? "" : var__main_winddirection)));
+, "wind", "Ветер "+(var__main_windspeed==null ? "" : var__main_windspeed)+" м/с "+(var__main_winddirection==null ? "" : var__main_winddirection));
 
 var__main_row = (i + 1).ToString(cul);
 
@@ -805,13 +805,13 @@ var__main_pluginlabel = var__main_pluginlabel.Replace("%wd",var__main_weather[0,
 
 var__main_pluginlabel = var__main_pluginlabel.Replace("%wv",var__main_weather[0, 10] ?? "");
 
-__main_registry.SetStringValue(((string)"Software\\Microsoft\\CHome\\rp5weather\\CondensedPage")
-, ((string)"PluginLabel"),((string)var__main_pluginlabel))
+__main_registry.SetStringValue("Software\\Microsoft\\CHome\\rp5weather\\CondensedPage"
+, "PluginLabel", var__main_pluginlabel)
 ;
 
 // Written last, so Updated = 1 only after all four pages and the condensed label are saved. An
 // exception before this point leaves it at 0.
-__main_registry.SetDWordValue(((string)"Software\\Microsoft\\CHome\\rp5weather"), ((string)"Updated"),((int)1));
+__main_registry.SetDWordValue("Software\\Microsoft\\CHome\\rp5weather", "Updated", 1);
 
 return "";
 }
