@@ -372,9 +372,9 @@ err__main_update = 0;
 }
 else {
 errorLabel = 1;
-// The literal comparison always picks the wait cursor. The matching call after the save always
-// picks the default cursor.
-System.Windows.Forms.Cursor.Current = ("true".ToLower(cul)=="true" ? System.Windows.Forms.Cursors.WaitCursor : System.Windows.Forms.Cursors.Default);
+// The wait cursor shows from the request until the save ends. After an error on the way,
+// ShowError or CloseProgram resets it.
+Cursor.Current = Cursors.WaitCursor;
 
 // htShemotAzamim maps each object to its name. The old object's entry is removed before the name
 // is bound to a new one, so stale objects do not keep a name.
@@ -403,7 +403,7 @@ __main_save();
 
 // Reached only when parse and save return normally.
 __main_response.Close();
-System.Windows.Forms.Cursor.Current = ("false".ToLower(cul)=="true" ? System.Windows.Forms.Cursors.WaitCursor : System.Windows.Forms.Cursors.Default);
+Cursor.Current = Cursors.Default;
 }
 
 if (mainForm != null) 
@@ -664,8 +664,8 @@ var__main_daypart = "Ночь, ";
 else
 var__main_daypart = "День, ";
 // dateFormat is shared with the rest of the runtime and is rewritten three times in this loop.
-// Lowering the text and then restoring "M" turns "yyyy-m-dd" into "yyyy-M-dd".
-dateFormat = ("yyyy-m-dd").ToLower(cul).Replace("m","M");
+// "yyyy-M-dd" reads the feed's date, whose month has no leading zero.
+dateFormat = "yyyy-M-dd";
 
 var__main_datetime = var__main_weather[(var__main_row==""? 0 : int.Parse(var__main_row, cul)), 2];
 if (var__main_datetime == null)
@@ -674,7 +674,7 @@ var__main_datetime = "";
 // and DateTime(ticks) is built from it below.
 var__main_ticks = Other.DateTimeParse(Other.SubString(var__main_datetime, 0, var__main_datetime.IndexOf(" ",0)), dateFormat).ToString(cul);
 
-dateFormat = ("dddd").ToLower(cul).Replace("m","M");
+dateFormat = "dddd";
 
 // Weekday names come out in English because of the en-US culture. They are mapped to Russian
 // abbreviations next.
@@ -694,7 +694,7 @@ var__main_weekday = "сб ";
 else if (var__main_dayname == "Sunday")
 var__main_weekday = "вс ";
 
-dateFormat = ("dd").ToLower(cul).Replace("m","M");
+dateFormat = "dd";
 
 var__main_dd = new DateTime((long)(var__main_ticks==""? 0 : double.Parse(var__main_ticks, cul))).ToString(dateFormat, cul);
 
